@@ -17,7 +17,7 @@ public class HeaderBarGroup : MonoBehaviour
 	{
 		// Shows the balance once when the bar starts; later changes appear only after
 		// UpdateCoinAmount is called.
-		CoinAmountTextMeshPro.SetText(Rainbow.Singleton<GameManager>.Instance.Coin.ToString());
+		CoinAmountTextMeshPro.SetText(Rainbow.Singleton<Rainbow.GameManager>.Instance.Coin.ToString());
 	}
 	
 	public void BuyCoinButtonOnClick ()
@@ -40,6 +40,6 @@ public class HeaderBarGroup : MonoBehaviour
 
 	public void UpdateCoinAmount ()
 	{
-		CoinAmountTextMeshPro.SetText(Rainbow.Singleton<GameManager>.Instance.Coin.ToString());
+		CoinAmountTextMeshPro.SetText(Rainbow.Singleton<Rainbow.GameManager>.Instance.Coin.ToString());
 	}
 }

@@ -39,10 +39,10 @@ public class LevelTargetPopup : MonoBehaviour
 		
 		// Level, stars and type are read from GameManager, which must be filled through
 		// SetPlayingLevelInfo before Show is called.
-		mPlayingLevel = Rainbow.Singleton<GameManager>.Instance.PlayingLevel;
+		mPlayingLevel = Rainbow.Singleton<Rainbow.GameManager>.Instance.PlayingLevel;
 		LevelTextMeshPro.SetText("Level " + mPlayingLevel);
 
-		int star = Rainbow.Singleton<GameManager>.Instance.PlayingStar;
+		int star = Rainbow.Singleton<Rainbow.GameManager>.Instance.PlayingStar;
 
 		// Stars light up cumulatively: a value of 2 shows Star1 and Star2; 0 or a negative value
 		// shows none.
@@ -72,28 +72,28 @@ public class LevelTargetPopup : MonoBehaviour
 
 		// Exactly one goal object is active for a known level type; IceCream uses the HiddenTarget
 		// object.
-		if (Rainbow.Singleton<GameManager>.Instance.PlayingLevelType == LevelType.Order)
+		if (Rainbow.Singleton<Rainbow.GameManager>.Instance.PlayingLevelType == LevelType.Order)
 		{
 			OrderTarget		.SetActive(true);
 			ChocolateTarget	.SetActive(false);
 			HiddenTarget	.SetActive(false);
 			BossTarget		.SetActive(false);
 		}
-		else if (Rainbow.Singleton<GameManager>.Instance.PlayingLevelType == LevelType.Chocolate)
+		else if (Rainbow.Singleton<Rainbow.GameManager>.Instance.PlayingLevelType == LevelType.Chocolate)
 		{
 			OrderTarget		.SetActive(false);
 			ChocolateTarget	.SetActive(true);
 			HiddenTarget	.SetActive(false);
 			BossTarget		.SetActive(false);
 		}
-		else if (Rainbow.Singleton<GameManager>.Instance.PlayingLevelType == LevelType.IceCream)
+		else if (Rainbow.Singleton<Rainbow.GameManager>.Instance.PlayingLevelType == LevelType.IceCream)
 		{
 			OrderTarget		.SetActive(false);
 			ChocolateTarget	.SetActive(false);
 			HiddenTarget	.SetActive(true);
 			BossTarget		.SetActive(false);
 		}
-		else if (Rainbow.Singleton<GameManager>.Instance.PlayingLevelType == LevelType.Fighting)
+		else if (Rainbow.Singleton<Rainbow.GameManager>.Instance.PlayingLevelType == LevelType.Fighting)
 		{
 			OrderTarget		.SetActive(false);
 			ChocolateTarget	.SetActive(false);
@@ -127,7 +127,7 @@ public class LevelTargetPopup : MonoBehaviour
 
 		// Clears the playing level info on close, so GameManager reads level 0, no stars and
 		// LevelType.None afterwards.
-		Rainbow.Singleton<GameManager>.Instance.ClearPlayingLevelInfo();
+		Rainbow.Singleton<Rainbow.GameManager>.Instance.ClearPlayingLevelInfo();
 
 		Popup.Hide();
 	}
@@ -169,7 +169,7 @@ public class LevelTargetPopup : MonoBehaviour
 
 		// A level can start only with at least one life; otherwise the ask-for-life popup opens
 		// over the canvas instead.
-		if (Rainbow.Singleton<GameManager>.Instance.LifeCount > 0)
+		if (Rainbow.Singleton<Rainbow.GameManager>.Instance.LifeCount > 0)
 		{
             // Removed from GameManager's popup tracking before the scene change, while the popup
             // still exists.

@@ -25,7 +25,7 @@ public class RequestUiManager : MonoBehaviour
     {
         RequestId = request.RequestId;
         FromId = request.FromId;
-        FromProfileImage.texture = Rainbow.Singleton<GameManager>.Instance.FriendProfilePicture(request.FromId);
+        FromProfileImage.texture = Rainbow.Singleton<Rainbow.GameManager>.Instance.FriendProfilePicture(request.FromId);
     }
 
     public void GetLifeOnClick()

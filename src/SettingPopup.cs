@@ -19,7 +19,7 @@ public class SettingPopup : MonoBehaviour
     public void Show()
     {
         Popup.Show();
-        if (Rainbow.Singleton<GameManager>.Instance.SoundOn)
+        if (Rainbow.Singleton<Rainbow.GameManager>.Instance.SoundOn)
         {
             SoundButton.SetActive(true);
             SoundOffButton.SetActive(false);
@@ -29,7 +29,7 @@ public class SettingPopup : MonoBehaviour
             SoundButton.SetActive(false);
             SoundOffButton.SetActive(true);
         }
-        if (Rainbow.Singleton<GameManager>.Instance.MusicOn)
+        if (Rainbow.Singleton<Rainbow.GameManager>.Instance.MusicOn)
         {
             MusicButton.SetActive(true);
             MusicOffButton.SetActive(false);
@@ -48,9 +48,9 @@ public class SettingPopup : MonoBehaviour
     public void SoundButtonOnClick()
     {
         dortatia.Singleton<SoundManager>.Instance.playButtonClick();
-        if (Rainbow.Singleton<GameManager>.Instance.SoundOn)
+        if (Rainbow.Singleton<Rainbow.GameManager>.Instance.SoundOn)
         {
-            Rainbow.Singleton<GameManager>.Instance.SoundOn = false;
+            Rainbow.Singleton<Rainbow.GameManager>.Instance.SoundOn = false;
             PlayerPrefs.SetInt(ResourcePrefab.PrefsSoundOn, 0);
             PlayerPrefs.Save();
             SoundButton.SetActive(false);
@@ -58,7 +58,7 @@ public class SettingPopup : MonoBehaviour
         }
         else
         {
-            Rainbow.Singleton<GameManager>.Instance.SoundOn = true;
+            Rainbow.Singleton<Rainbow.GameManager>.Instance.SoundOn = true;
             PlayerPrefs.SetInt(ResourcePrefab.PrefsSoundOn, 1);
             PlayerPrefs.Save();
             SoundButton.SetActive(true);
@@ -70,9 +70,9 @@ public class SettingPopup : MonoBehaviour
     public void MusicButtonOnClick()
     {
         dortatia.Singleton<SoundManager>.Instance.playButtonClick();
-        if (Rainbow.Singleton<GameManager>.Instance.MusicOn)
+        if (Rainbow.Singleton<Rainbow.GameManager>.Instance.MusicOn)
         {
-            Rainbow.Singleton<GameManager>.Instance.MusicOn = false;
+            Rainbow.Singleton<Rainbow.GameManager>.Instance.MusicOn = false;
             PlayerPrefs.SetInt(ResourcePrefab.PrefsMusicOn, 0);
             PlayerPrefs.Save();
             MusicButton.SetActive(false);
@@ -80,7 +80,7 @@ public class SettingPopup : MonoBehaviour
         }
         else
         {
-            Rainbow.Singleton<GameManager>.Instance.MusicOn = true;
+            Rainbow.Singleton<Rainbow.GameManager>.Instance.MusicOn = true;
             PlayerPrefs.SetInt(ResourcePrefab.PrefsMusicOn, 1);
             PlayerPrefs.Save();
             MusicButton.SetActive(true);
@@ -122,7 +122,7 @@ public class SettingPopup : MonoBehaviour
         dortatia.Singleton<SoundManager>.Instance.playButtonClick();
         // Replay needs a life left; with none, the ask-for-life popup opens and the game stays
         // ended.
-        if (Rainbow.Singleton<GameManager>.Instance.LifeCount > 0)
+        if (Rainbow.Singleton<Rainbow.GameManager>.Instance.LifeCount > 0)
         {
             Popup.RemoveFromGameManager();
             Transition.LoadScene("Gameplay");

@@ -47,7 +47,7 @@ public class WinPopup : MonoBehaviour
         star = 0;
         Popup.Show();
 
-        mPlayingLevel = Rainbow.Singleton<GameManager>.Instance.PlayingLevel;
+        mPlayingLevel = Rainbow.Singleton<Rainbow.GameManager>.Instance.PlayingLevel;
         LevelTextMeshPro.SetText("Level " + mPlayingLevel);
 
         int score = 0;
@@ -81,13 +81,13 @@ public class WinPopup : MonoBehaviour
         else { Star3.SetActive(false); }
 
 
-        int best = Rainbow.Singleton<GameManager>.Instance.GetLevelScore(mPlayingLevel) > score ? Rainbow.Singleton<GameManager>.Instance.GetLevelScore(mPlayingLevel) : score;
+        int best = Rainbow.Singleton<Rainbow.GameManager>.Instance.GetLevelScore(mPlayingLevel) > score ? Rainbow.Singleton<Rainbow.GameManager>.Instance.GetLevelScore(mPlayingLevel) : score;
 
         TempScore.SetText(score.ToString());
         BestScore.SetText(best.ToString());
 
         int bonus = 0;
-        if (Rainbow.Singleton<GameManager>.Instance.PlayingLevel > Rainbow.Singleton<GameManager>.Instance.OpenLevel)
+        if (Rainbow.Singleton<Rainbow.GameManager>.Instance.PlayingLevel > Rainbow.Singleton<Rainbow.GameManager>.Instance.OpenLevel)
         {
             bonus = 10;
         }
@@ -95,15 +95,15 @@ public class WinPopup : MonoBehaviour
         
         if (bonus > 0)
         {
-            Rainbow.Singleton<GameManager>.Instance.Coin += bonus;
-            Rainbow.Singleton<GameManager>.Instance.SetCoin(Rainbow.Singleton<GameManager>.Instance.Coin);
+            Rainbow.Singleton<Rainbow.GameManager>.Instance.Coin += bonus;
+            Rainbow.Singleton<Rainbow.GameManager>.Instance.SetCoin(Rainbow.Singleton<Rainbow.GameManager>.Instance.Coin);
         }
-        if (Rainbow.Singleton<GameManager>.Instance.PlayingLevel > 0)
+        if (Rainbow.Singleton<Rainbow.GameManager>.Instance.PlayingLevel > 0)
         {
-            Rainbow.Singleton<GameManager>.Instance.SetLevel(Rainbow.Singleton<GameManager>.Instance.PlayingLevel, star, score); 
+            Rainbow.Singleton<Rainbow.GameManager>.Instance.SetLevel(Rainbow.Singleton<Rainbow.GameManager>.Instance.PlayingLevel, star, score); 
         }
 
-        Rainbow.Singleton<GameManager>.Instance.AddLife(1);
+        Rainbow.Singleton<Rainbow.GameManager>.Instance.AddLife(1);
 
         if (FacebookWrapper.IsLoggedIn())
         {
@@ -165,14 +165,14 @@ public class WinPopup : MonoBehaviour
         int nextLevel = mPlayingLevel < 155 ? mPlayingLevel + 1: 155;
         LevelType nextLevelType = LevelType.None;
 
-        if (nextLevel <= Rainbow.Singleton<GameManager>.Instance.LevelTypes.Count)
+        if (nextLevel <= Rainbow.Singleton<Rainbow.GameManager>.Instance.LevelTypes.Count)
         {
-            nextLevelType = Rainbow.Singleton<GameManager>.Instance.LevelTypes[nextLevel - 1];
+            nextLevelType = Rainbow.Singleton<Rainbow.GameManager>.Instance.LevelTypes[nextLevel - 1];
         }
 
-        Rainbow.Singleton<GameManager>.Instance.SetPlayingLevelInfo(
+        Rainbow.Singleton<Rainbow.GameManager>.Instance.SetPlayingLevelInfo(
             nextLevel,
-            Rainbow.Singleton<GameManager>.Instance.GetLevelStar(nextLevel),
+            Rainbow.Singleton<Rainbow.GameManager>.Instance.GetLevelStar(nextLevel),
             nextLevelType);
 
         Transition.LoadScene("Gameplay");

@@ -346,7 +346,7 @@ namespace Rainbow
                 message = Singleton<GameManager>.Instance.FacebookName + " has asked you to send them a free life.";
                 title = "Ask for life";
             }
-            else if (type == RequestType.SEND)
+            else if (type == RequestType.SENDLIFE)
             {
                 message = Singleton<GameManager>.Instance.FacebookName + " has sent you a free life.";
                 title = "Send life";

@@ -211,7 +211,7 @@ namespace dortatia
 			maxRect = new Rect(bgSprite.bounds.center - new Vector3(orthorgraphicWidth / 2, orthorgraphicHeight / 2, 0f), new Vector2(orthorgraphicWidth, bgSprite.bounds.size.y - 4.42f));
 
 			GameObject header = GameObject.Find ("Backdrop/Header");
-			header.GetComponent<SpriteRenderer> ().sprite = headerBackground [(int)GameManager.Instance.PlayingLevelType];
+			header.GetComponent<SpriteRenderer> ().sprite = headerBackground [(int)Rainbow.GameManager.Instance.PlayingLevelType];
 
 			onWindowsResize ();
 
@@ -481,8 +481,8 @@ namespace dortatia
 
 			// The play count for each level is kept in PlayerPrefs and reported in the game-over
 			// analytics.
-			playCounter = PlayerPrefs.GetInt("WM.PlayCounter.Level." + GameManager.Instance.PlayingLevel, 0) + 1;
-			PlayerPrefs.SetInt("WM.PlayCounter.Level." + GameManager.Instance.PlayingLevel, playCounter);
+			playCounter = PlayerPrefs.GetInt("WM.PlayCounter.Level." + Rainbow.GameManager.Instance.PlayingLevel, 0) + 1;
+			PlayerPrefs.SetInt("WM.PlayCounter.Level." + Rainbow.GameManager.Instance.PlayingLevel, playCounter);
 			// Touch stays locked for 3.5 s while the intro popup shows.
 			this.Invoke("unlockTouch", 3.5f);
 
@@ -2048,7 +2048,7 @@ namespace dortatia
 					{
 						yield return new WaitForSeconds(1f);
 
-						if (GameManager.Instance.PlayingLevelType != LevelType.Taiwan)
+						if (Rainbow.GameManager.Instance.PlayingLevelType != LevelType.Taiwan)
 						{
 							MainCharacter mc = PoolBoss.Spawn("Main Character", new Vector2(0f, 5.5f), Quaternion.identity, TargetManager.Instance.transform).GetComponent<MainCharacter>();
 							mc.appear();
@@ -2060,7 +2060,7 @@ namespace dortatia
                     // refill with no moves left goes to the win popup.
                     if (moves > 0 || (state & State.WINNING) == 0)
                     {
-                        if (GameManager.Instance.GetPopupObject(PopupObjectType.WinMessagePopup) == null && (state & State.WINNING) == 0)
+                        if (Rainbow.GameManager.Instance.GetPopupObject(PopupObjectType.WinMessagePopup) == null && (state & State.WINNING) == 0)
                         {
 							ShowWinMessagePopup ();
 							yield return new WaitForSeconds(2.5f);
@@ -2115,13 +2115,13 @@ namespace dortatia
 			}
 
 			Dictionary<string, object> parameters = new Dictionary<string, object>();
-			parameters.Add("Level", GameManager.Instance.PlayingLevel);
+			parameters.Add("Level", Rainbow.GameManager.Instance.PlayingLevel);
 			parameters.Add("Success", isSuccess);
 			parameters.Add("Score", score);
 			parameters.Add("Move Left", moveLeft);
 			parameters.Add("Used Booster", usedBooster);
 			parameters.Add("Bought Moves", boughtMove);
-			parameters.Add("Life Count", GameManager.Instance.LifeCount);
+			parameters.Add("Life Count", Rainbow.GameManager.Instance.LifeCount);
 			parameters.Add("Play Count", playCounter);
 
 			Singleton<AnalyticsManager>.Instance.logGameover(parameters);
@@ -2256,7 +2256,7 @@ namespace dortatia
 
 		void ShowWinPopup ()
 		{
-			PopupObject winMessagePopup = GameManager.Instance.GetPopupObject(PopupObjectType.WinMessagePopup);
+			PopupObject winMessagePopup = Rainbow.GameManager.Instance.GetPopupObject(PopupObjectType.WinMessagePopup);
 			if (winMessagePopup != null)
 			{
 				winMessagePopup.Popup.DestroyPopup();

@@ -78,8 +78,8 @@ namespace dortatia
 			if (activatedBooster == BoosterType.HAMMER) {
 				// MAX_MATCHES is passed as the third argument for the hammer's single cell.
 				board.markMatched(r, c, MAX_MATCHES);
-				GameManager.Instance.SingleBooster = (GameManager.Instance.SingleBooster > 0) ? GameManager.Instance.SingleBooster - 1 : 0;
-				GameManager.Instance.SetSingleBooster (GameManager.Instance.SingleBooster);
+				Rainbow.GameManager.Instance.SingleBooster = (Rainbow.GameManager.Instance.SingleBooster > 0) ? Rainbow.GameManager.Instance.SingleBooster - 1 : 0;
+				Rainbow.GameManager.Instance.SetSingleBooster (Rainbow.GameManager.Instance.SingleBooster);
 
 				SoundManager.Instance.playBoosterSingle();
 
@@ -91,10 +91,10 @@ namespace dortatia
 				GameObject singleBooster = Utility.FindSingleBoosterUI();
 				//update text in singleBooster;
 				if (singleBooster) {
-					if (GameManager.Instance.SingleBooster > 0) {
+					if (Rainbow.GameManager.Instance.SingleBooster > 0) {
 						singleBooster.GetComponent<BoosterUiManager> ().BuyItem.SetActive (false);
 						singleBooster.GetComponent<BoosterUiManager> ().NumberBlock.SetActive (true);
-						singleBooster.GetComponent<BoosterUiManager> ().NumberText.text = GameManager.Instance.SingleBooster.ToString ();
+						singleBooster.GetComponent<BoosterUiManager> ().NumberText.text = Rainbow.GameManager.Instance.SingleBooster.ToString ();
 					} else {
 						singleBooster.GetComponent<BoosterUiManager> ().BuyItem.SetActive (true);
 						singleBooster.GetComponent<BoosterUiManager> ().NumberBlock.SetActive (false);
@@ -108,8 +108,8 @@ namespace dortatia
 					board.markMatched (r, x, MAX_MATCHES + (Mathf.Abs (x - c) * 30));
 				}
 				// Clamped at zero, so a charge count that is already 0 never goes negative.
-				GameManager.Instance.HorizontalBooster = (GameManager.Instance.HorizontalBooster > 0) ? GameManager.Instance.HorizontalBooster - 1 : 0;
-				GameManager.Instance.SetHorizontalBooster (GameManager.Instance.HorizontalBooster);
+				Rainbow.GameManager.Instance.HorizontalBooster = (Rainbow.GameManager.Instance.HorizontalBooster > 0) ? Rainbow.GameManager.Instance.HorizontalBooster - 1 : 0;
+				Rainbow.GameManager.Instance.SetHorizontalBooster (Rainbow.GameManager.Instance.HorizontalBooster);
 
 				SoundManager.Instance.playBoosterRow();
 
@@ -123,10 +123,10 @@ namespace dortatia
 				GameObject horizontalBooster = Utility.FindHorizontalBoosterUI();
 				//update text in horizontalBooster;
 				if (horizontalBooster) {
-					if (GameManager.Instance.HorizontalBooster > 0) {
+					if (Rainbow.GameManager.Instance.HorizontalBooster > 0) {
 						horizontalBooster.GetComponent<BoosterUiManager> ().BuyItem.SetActive (false);
 						horizontalBooster.GetComponent<BoosterUiManager> ().NumberBlock.SetActive (true);
-						horizontalBooster.GetComponent<BoosterUiManager> ().NumberText.text = GameManager.Instance.HorizontalBooster.ToString ();
+						horizontalBooster.GetComponent<BoosterUiManager> ().NumberText.text = Rainbow.GameManager.Instance.HorizontalBooster.ToString ();
 					} else {
 						horizontalBooster.GetComponent<BoosterUiManager> ().BuyItem.SetActive (true);
 						horizontalBooster.GetComponent<BoosterUiManager> ().NumberBlock.SetActive (false);
@@ -138,8 +138,8 @@ namespace dortatia
 					// Same spacing as the row power-up, taken along the column from row r.
 					board.markMatched (x, c, MAX_MATCHES + (Mathf.Abs (x - r) * 30));
 				}
-				GameManager.Instance.VerticalBooster = (GameManager.Instance.VerticalBooster > 0) ? GameManager.Instance.VerticalBooster - 1 : 0;
-				GameManager.Instance.SetVerticalBooster (GameManager.Instance.VerticalBooster);
+				Rainbow.GameManager.Instance.VerticalBooster = (Rainbow.GameManager.Instance.VerticalBooster > 0) ? Rainbow.GameManager.Instance.VerticalBooster - 1 : 0;
+				Rainbow.GameManager.Instance.SetVerticalBooster (Rainbow.GameManager.Instance.VerticalBooster);
 
 				// The column power-up uses the row sound.
 				SoundManager.Instance.playBoosterRow();
@@ -152,10 +152,10 @@ namespace dortatia
 				GameObject verticalBooster = Utility.FindVerticalBoosterUI();
 				//update text in verticalBooster;
 				if (verticalBooster) {
-					if (GameManager.Instance.VerticalBooster > 0) {
+					if (Rainbow.GameManager.Instance.VerticalBooster > 0) {
 						verticalBooster.GetComponent<BoosterUiManager> ().BuyItem.SetActive (false);
 						verticalBooster.GetComponent<BoosterUiManager> ().NumberBlock.SetActive (true);
-						verticalBooster.GetComponent<BoosterUiManager> ().NumberText.text = GameManager.Instance.VerticalBooster.ToString ();
+						verticalBooster.GetComponent<BoosterUiManager> ().NumberText.text = Rainbow.GameManager.Instance.VerticalBooster.ToString ();
 					} else {
 						verticalBooster.GetComponent<BoosterUiManager> ().BuyItem.SetActive (true);
 						verticalBooster.GetComponent<BoosterUiManager> ().NumberBlock.SetActive (false);
@@ -184,7 +184,7 @@ namespace dortatia
 		{
 			// While charges remain, the toggle simply selects or deselects the power-up. With none
 			// left, switching it on opens the purchase popup and forces the toggle back off.
-			if (GameManager.Instance.SingleBooster > 0) {
+			if (Rainbow.GameManager.Instance.SingleBooster > 0) {
 				SoundManager.Instance.playButtonClick ();
 				onBoosterChange (BoosterType.HAMMER, activated);
 				return;
@@ -198,7 +198,7 @@ namespace dortatia
 
 		public void onHorizontalChange (bool activated)
 		{
-			if (GameManager.Instance.HorizontalBooster > 0) {
+			if (Rainbow.GameManager.Instance.HorizontalBooster > 0) {
 				SoundManager.Instance.playButtonClick ();
 				onBoosterChange (BoosterType.HORIZONTAL, activated);
 				return;
@@ -210,7 +210,7 @@ namespace dortatia
 
 		public void onVerticalChange (bool activated)
 		{
-			if (GameManager.Instance.VerticalBooster > 0) {
+			if (Rainbow.GameManager.Instance.VerticalBooster > 0) {
 				SoundManager.Instance.playButtonClick ();
 				onBoosterChange (BoosterType.VERTICAL, activated);
 				return;

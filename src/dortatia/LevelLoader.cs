@@ -123,8 +123,8 @@ namespace dortatia{
             // Clears targets and resets the sizes before the new level's targets are added.
             reset();
 
-            level = GameManager.Instance.PlayingLevel;
-            String path = "Levels/" + GameManager.Instance.PlayingLevel;
+            level = Rainbow.GameManager.Instance.PlayingLevel;
+            String path = "Levels/" + Rainbow.GameManager.Instance.PlayingLevel;
     		var jsonTextFile = MiniJSON.Json.Deserialize (((TextAsset)Resources.Load (path, typeof(TextAsset))).text) as Dictionary<string,object>;
 
     		rows = (int)(long)jsonTextFile["height"];
@@ -371,19 +371,19 @@ namespace dortatia{
                 // The layout of the entry depends on its first element: fruit has [type, colour,
                 // count], boss has [type, count, item types + 1...], and the others have [type,
                 // count].
-                if((int)(long)targetList[0] == (int)Target.Type.FRUIT) {
+                if((int)(long)targetList[0] == (int)Targeter.Type.FRUIT) {
                     Transform t = ((GameObject)Instantiate(Resources.Load("Target/" + FRUIT_TARGET_NAME[(int)(long)targetList[1]], typeof(GameObject)), Vector3.zero, Quaternion.identity)).transform;
                     FruitTarget tg = t.GetComponent<FruitTarget>();
                     tg.initWithCount((int)(long)targetList[2]);
 
                     tm.addTarget(tg);
-                } else if((int)(long)targetList[0] == (int)Target.Type.CHOCOLATE) {
+                } else if((int)(long)targetList[0] == (int)Targeter.Type.CHOCOLATE) {
                     Transform t = ((GameObject)Instantiate(Resources.Load("Target/" + CHOCOLATE_TARGET_NAME, typeof(GameObject)), Vector3.zero, Quaternion.identity)).transform;
                     ChocolateTarget ct = t.GetComponent<ChocolateTarget>();
                     ct.initWithCount((int)(long)targetList[1]);
 
                     tm.addTarget(ct);
-                } else if((int)(long)targetList[0] == (int)Target.Type.BOSS) {
+                } else if((int)(long)targetList[0] == (int)Targeter.Type.BOSS) {
                     Transform t = ((GameObject)Instantiate(Resources.Load("Target/" + BOSS_TARGET_NAME, typeof(GameObject)), Vector3.zero, Quaternion.identity)).transform;
                     BossTarget tg = t.GetComponent<BossTarget>();
                     List<Item.Type> types = new List<Item.Type>();
@@ -393,19 +393,19 @@ namespace dortatia{
                     tg.initWithCount((int)(long)targetList[1], types);
 
                     tm.addTarget(tg);
-                } else if((int)(long)targetList[0] == (int)Target.Type.BISCUIT) {
+                } else if((int)(long)targetList[0] == (int)Targeter.Type.BISCUIT) {
                     Transform t = ((GameObject)Instantiate(Resources.Load("Target/" + BISCUIT_TARGET_NAME, typeof(GameObject)), Vector3.zero, Quaternion.identity)).transform;
                     BiscuitTarget tg = t.GetComponent<BiscuitTarget>();
                     tg.initWithCount((int)(long)targetList[1]);
 
                     tm.addTarget(tg);
-                } else if((int)(long)targetList[0] == (int)Target.Type.HONEY) {
+                } else if((int)(long)targetList[0] == (int)Targeter.Type.HONEY) {
                     Transform t = ((GameObject)Instantiate(Resources.Load("Target/" + HONEY_TARGET_NAME, typeof(GameObject)), Vector3.zero, Quaternion.identity)).transform;
                     HoneyTarget tg = t.GetComponent<HoneyTarget>();
                     tg.initWithCount((int)(long)targetList[1]);
 
                     tm.addTarget(tg);
-                } else if((int)(long)targetList[0] == (int)Target.Type.MILK) {
+                } else if((int)(long)targetList[0] == (int)Targeter.Type.MILK) {
                     Transform t = ((GameObject)Instantiate(Resources.Load("Target/" + MILK_TARGET_NAME, typeof(GameObject)), Vector3.zero, Quaternion.identity)).transform;
                     MilkTarget tg = t.GetComponent<MilkTarget>();
                     tg.initWithCount((int)(long)targetList[1]);

@@ -91,7 +91,7 @@ namespace dortatia
         {
             // The setting is read when the sound fires, so delayed sounds honour a change made
             // while they wait.
-            if (GameManager.Instance.SoundOn)
+            if (Rainbow.GameManager.Instance.SoundOn)
             {
                 // PlayOneShot lets several effects overlap on the one source.
                 efxSound.PlayOneShot(audioClip);
@@ -119,7 +119,7 @@ namespace dortatia
             }
 
             // With music off the clip is still stored, so refresh can start it later.
-            if (GameManager.Instance.MusicOn && !musicSound.isPlaying)
+            if (Rainbow.GameManager.Instance.MusicOn && !musicSound.isPlaying)
             {
                 musicSound.Play();
             }
@@ -384,7 +384,7 @@ namespace dortatia
         /// </summary>
         public void refresh()
         {
-            if (GameManager.Instance.SoundOn)
+            if (Rainbow.GameManager.Instance.SoundOn)
             {
                 efxSound.mute = false;
             }
@@ -393,7 +393,7 @@ namespace dortatia
                 efxSound.mute = true;
             }
 
-            if (GameManager.Instance.MusicOn)
+            if (Rainbow.GameManager.Instance.MusicOn)
             {
                 musicSound.mute = false;
                 if (musicSound.clip != null)

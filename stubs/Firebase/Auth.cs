@@ -1,0 +1,77 @@
+// Stand-in for the Firebase Unity SDK's core and Auth (namespaces Firebase, Firebase.Auth):
+// sign-in with a Facebook credential succeeds when the token is the one the Facebook stand-in
+// issued for the account logged in now (Facebook.Unity.AccessToken.TokenString); otherwise the
+// task faults with a FirebaseException. As in the SDK, ContinueWith on the task runs on a
+// thread-pool thread.
+using System;
+using System.Threading.Tasks;
+
+namespace Firebase
+{
+    public class FirebaseException : Exception
+    {
+        public FirebaseException(string message) : base(message) { }
+    }
+}
+
+namespace Firebase.Auth
+{
+    public class Credential
+    {
+        internal readonly string Token;
+        internal Credential(string token) { Token = token; }
+    }
+
+    public static class FacebookAuthProvider
+    {
+        public static Credential GetCredential(string accessToken) { return new Credential(accessToken); }
+    }
+
+    public class FirebaseUser
+    {
+        internal FirebaseUser(string userId, string displayName)
+        {
+            UserId = userId;
+            DisplayName = displayName;
+        }
+        public string UserId { get; private set; }
+        public string DisplayName { get; private set; }
+    }
+
+    public class FirebaseAuth
+    {
+        static FirebaseAuth instance;
+
+        public static FirebaseAuth DefaultInstance
+        {
+            get
+            {
+                if (instance == null)
+                {
+                    instance = new FirebaseAuth();
+                    UnityEngine.Host.Resetting += delegate { instance.CurrentUser = null; };
+                }
+                return instance;
+            }
+        }
+
+        public FirebaseUser CurrentUser { get; private set; }
+
+        public Task<FirebaseUser> SignInWithCredentialAsync(Credential credential)
+        {
+            string account = credential == null ? null : Facebook.Unity.FB.AccountForToken(credential.Token);
+            if (account == null)
+            {
+                return Task.FromException<FirebaseUser>(new FirebaseException("The supplied auth credential is malformed or has expired."));
+            }
+            string name = Facebook.Unity.Graph.Load().NameOf(account);
+            CurrentUser = new FirebaseUser("firebase-" + account, name);
+            return Task.FromResult(CurrentUser);
+        }
+
+        public void SignOut()
+        {
+            CurrentUser = null;
+        }
+    }
+}

@@ -1,0 +1,266 @@
+// Stand-in for the Unity engine's object model: Object (fake null, Destroy, Instantiate), GameObject,
+// Component, Behaviour and the inspector attributes (engine not available here).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Object
+    {
+        static int nextId = 1;
+        internal int instanceId = nextId++;
+        internal bool destroyed;
+        string objectName = "";
+
+        public string name { get { return GetName(); } set { SetName(value); } }
+        internal virtual string GetName() => objectName;
+        internal virtual void SetName(string value) { objectName = value ?? ""; }
+        public int GetInstanceID() => instanceId;
+        public HideFlags hideFlags { get; set; }
+
+        internal bool Alive => !destroyed;
+        static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
+
+        public static bool operator ==(Object a, Object b)
+        {
+            bool an = ReferenceEquals(a, null), bn = ReferenceEquals(b, null);
+            if (an && bn) return true;
+            if (bn) return a.destroyed;
+            if (an) return b.destroyed;
+            return ReferenceEquals(a, b);
+        }
+        public static bool operator !=(Object a, Object b) => !(a == b);
+        public static implicit operator bool(Object o) => !IsNull(o);
+        public override bool Equals(object other) => other is Object o ? this == o : (other == null && destroyed);
+        public override int GetHashCode() => instanceId;
+        public override string ToString() => IsNull(this) ? "null" : name + " (" + GetType().FullName + ")";
+
+        public static void Destroy(Object obj) => World.Destroy(obj, 0f);
+        public static void Destroy(Object obj, float t) => World.Destroy(obj, t);
+        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) World.DestroyNow(obj); }
+        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
+        public static void DontDestroyOnLoad(Object target) => World.DontDestroyOnLoad(target);
+
+        public static Object Instantiate(Object original) => World.Instantiate(original, null, false, null, null);
+        public static Object Instantiate(Object original, Transform parent) => World.Instantiate(original, parent, false, null, null);
+        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => World.Instantiate(original, parent, instantiateInWorldSpace, null, null);
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => World.Instantiate(original, null, true, position, rotation);
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => World.Instantiate(original, parent, true, position, rotation);
+        public static T Instantiate<T>(T original) where T : Object => (T)World.Instantiate(original, null, false, null, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)World.Instantiate(original, parent, false, null, null);
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)World.Instantiate(original, parent, worldPositionStays, null, null);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)World.Instantiate(original, null, true, position, rotation);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)World.Instantiate(original, parent, true, position, rotation);
+
+        // Copy of a plain asset (sprite, texture, clip...).
+        internal virtual Object CloneAsset()
+        {
+            var c = (Object)MemberwiseClone();
+            c.instanceId = nextId++;
+            c.destroyed = false;
+            return c;
+        }
+
+        public static T FindObjectOfType<T>() where T : Object
+        {
+            foreach (var o in World.FindObjects(typeof(T))) return (T)o;
+            return null;
+        }
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            var l = new List<T>();
+            foreach (var o in World.FindObjects(typeof(T))) l.Add((T)o);
+            return l.ToArray();
+        }
+        public static Object FindObjectOfType(Type t) { foreach (var o in World.FindObjects(t)) return o; return null; }
+    }
+
+    [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> components = new List<Component>();
+        internal Transform tr;
+        internal bool activeSelfValue = true;
+        internal bool isAsset;
+        internal bool dontDestroy;
+        string goName;
+        public string tag { get; set; } = "Untagged";
+        public int layer { get; set; }
+
+        public GameObject() : this("New Game Object") { }
+        public GameObject(string name) : this(name, null) { }
+        public GameObject(string name, params Type[] components)
+        {
+            goName = name ?? "";
+            Type trType = typeof(Transform);
+            if (components != null)
+                foreach (var t in components) if (t != null && typeof(Transform).IsAssignableFrom(t)) trType = t;
+            World.AttachTransform(this, trType);
+            World.Register(this);
+            if (components != null)
+                foreach (var t in components)
+                    if (t != null && !typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
+        }
+
+        // Shell used by Instantiate: transform only, registered later.
+        internal GameObject(string name, Type transformType, bool shell)
+        {
+            goName = name ?? "";
+            World.AttachTransform(this, transformType);
+        }
+
+        internal override string GetName() => goName;
+        internal override void SetName(string value) { goName = value ?? ""; }
+
+        public Transform transform => tr;
+        public GameObject gameObject => this;
+        public bool activeSelf => activeSelfValue;
+        public bool activeInHierarchy => !destroyed && !isAsset && InHierarchyActive();
+        internal bool InHierarchyActive()
+        {
+            for (Transform t = tr; t != null; t = t.parentTr)
+                if (!t.gameObject.activeSelfValue) return false;
+            return true;
+        }
+        public bool isStatic { get; set; }
+        public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
+
+        public void SetActive(bool value)
+        {
+            if (activeSelfValue == value) return;
+            bool was = activeInHierarchy;
+            activeSelfValue = value;
+            World.ActiveChanged(this, was);
+        }
+
+        public bool CompareTag(string t) => tag == t;
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+        public Component AddComponent(Type type) => World.AddComponent(this, type);
+
+        public T GetComponent<T>()
+        {
+            foreach (var c in components) if (!c.destroyed && c is T t) return t;
+            return default(T);
+        }
+        public Component GetComponent(Type type)
+        {
+            foreach (var c in components) if (!c.destroyed && type.IsInstanceOfType(c)) return c;
+            return null;
+        }
+        public Component GetComponent(string type)
+        {
+            foreach (var c in components) if (!c.destroyed && c.GetType().Name == type) return c;
+            return null;
+        }
+        public T[] GetComponents<T>()
+        {
+            var l = new List<T>();
+            foreach (var c in components) if (!c.destroyed && c is T t) l.Add(t);
+            return l.ToArray();
+        }
+        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            var all = GetComponentsInChildren<T>(includeInactive);
+            return all.Length > 0 ? all[0] : default(T);
+        }
+        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        {
+            var l = new List<T>();
+            Collect(tr, includeInactive, l);
+            return l.ToArray();
+        }
+        static void Collect<T>(Transform t, bool includeInactive, List<T> l)
+        {
+            if (!includeInactive && !t.gameObject.activeSelfValue) return;
+            foreach (var c in t.gameObject.components) if (!c.destroyed && c is T x) l.Add(x);
+            foreach (var ch in t.children.ToArray()) Collect(ch, includeInactive, l);
+        }
+        public T GetComponentInParent<T>()
+        {
+            for (Transform t = tr; t != null; t = t.parentTr)
+            {
+                var c = t.gameObject.GetComponent<T>();
+                if (c != null) return c;
+            }
+            return default(T);
+        }
+
+        public static GameObject Find(string name) => World.Find(name);
+        public static GameObject FindGameObjectWithTag(string tag) => World.FindWithTag(tag);
+        public static GameObject FindWithTag(string tag) => World.FindWithTag(tag);
+        public static GameObject[] FindGameObjectsWithTag(string tag) => World.FindAllWithTag(tag).ToArray();
+
+        public void SendMessage(string methodName) => SendMessage(methodName, null);
+        public void SendMessage(string methodName, object value)
+        {
+            foreach (var c in components.ToArray())
+                if (c is MonoBehaviour mb && !mb.destroyed) World.CallMessage(mb, methodName, value == null ? null : new[] { value });
+        }
+    }
+
+    public class Component : Object
+    {
+        internal GameObject go;
+        internal override string GetName() => go != null ? go.name : "";
+        internal override void SetName(string value) { if (go != null) go.name = value; }
+        public GameObject gameObject => go;
+        public Transform transform => go?.tr;
+        public string tag { get { return go.tag; } set { go.tag = value; } }
+        public bool CompareTag(string t) => go.tag == t;
+        public T GetComponent<T>() => go.GetComponent<T>();
+        public Component GetComponent(Type type) => go.GetComponent(type);
+        public Component GetComponent(string type) => go.GetComponent(type);
+        public T[] GetComponents<T>() => go.GetComponents<T>();
+        public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
+        public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
+        public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
+        public void SendMessage(string methodName) => go.SendMessage(methodName);
+        public void SendMessage(string methodName, object value) => go.SendMessage(methodName, value);
+    }
+
+    public class Behaviour : Component
+    {
+        [NonSerialized] internal bool enabledValue = true;
+        public bool enabled { get { return enabledValue; } set { enabledValue = value; } }
+        public bool isActiveAndEnabled => enabledValue && go != null && go.activeInHierarchy;
+    }
+
+    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    public class HeaderAttribute : Attribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
+    [AttributeUsage(AttributeTargets.Field)]
+    public class TooltipAttribute : Attribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
+    [AttributeUsage(AttributeTargets.Field)]
+    public class RangeAttribute : Attribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
+    [AttributeUsage(AttributeTargets.Field)]
+    public class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
+    [AttributeUsage(AttributeTargets.Field)]
+    public class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        public Type m_Type0, m_Type1, m_Type2;
+        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
+        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
+    }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } public AddComponentMenu(string menuName, int order) { } }
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class CreateAssetMenuAttribute : Attribute { public string fileName { get; set; } public string menuName { get; set; } public int order { get; set; } }
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute { }
+
+    public class UnityException : Exception { public UnityException() { } public UnityException(string message) : base(message) { } }
+}

@@ -1,0 +1,386 @@
+// Stand-in for the Unity engine's rendering, sound and animation components (Camera, Screen, Renderer,
+// SpriteRenderer, Sprite, Texture2D, LineRenderer, ParticleSystem, Mesh, Animator, AudioSource,
+// AudioClip, AnimationCurve) (engine not available here). Nothing is drawn or played; values are kept.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Screen
+    {
+        public static int width { get; internal set; } = 1080;
+        public static int height { get; internal set; } = 1920;
+        public static float dpi => 420f;
+        public static bool fullScreen { get; set; } = true;
+        public static int sleepTimeout { get; set; }
+        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
+    }
+    public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
+    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
+
+    public class Camera : Behaviour
+    {
+        public bool orthographic { get; set; } = true;
+        public float orthographicSize { get; set; } = 5f;
+        public float fieldOfView { get; set; } = 60f;
+        public float nearClipPlane { get; set; } = 0.3f;
+        public float farClipPlane { get; set; } = 1000f;
+        public Color backgroundColor { get; set; } = Color.black;
+        public float depth { get; set; }
+        public float aspect => (float)Screen.width / Screen.height;
+        public int pixelWidth => Screen.width;
+        public int pixelHeight => Screen.height;
+
+        public static Camera main
+        {
+            get
+            {
+                foreach (var o in World.FindObjects(typeof(Camera)))
+                    if (((Camera)o).go.tag == "MainCamera") return (Camera)o;
+                return null;
+            }
+        }
+
+        public Vector3 ScreenToWorldPoint(Vector3 p)
+        {
+            Vector3 c = transform.position;
+            float h = orthographicSize, w = h * aspect;
+            return new Vector3(c.x + (p.x / Screen.width * 2f - 1f) * w, c.y + (p.y / Screen.height * 2f - 1f) * h, c.z + p.z);
+        }
+        public Vector3 WorldToScreenPoint(Vector3 p)
+        {
+            Vector3 c = transform.position;
+            float h = orthographicSize, w = h * aspect;
+            return new Vector3(((p.x - c.x) / w + 1f) * 0.5f * Screen.width, ((p.y - c.y) / h + 1f) * 0.5f * Screen.height, p.z - c.z);
+        }
+        public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z));
+        public Vector3 WorldToViewportPoint(Vector3 p)
+        {
+            Vector3 s = WorldToScreenPoint(p);
+            return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z);
+        }
+    }
+
+    public class Renderer : Component
+    {
+        public bool enabled { get; set; } = true;
+        public string sortingLayerName { get; set; } = "Default";
+        public int sortingOrder { get; set; }
+        public int sortingLayerID { get; set; }
+        public Material material { get; set; }
+        public Material sharedMaterial { get { return material; } set { material = value; } }
+        public bool isVisible => enabled && go.activeInHierarchy;
+        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
+    }
+
+    public class Material : Object
+    {
+        public Material(Shader shader) { this.shader = shader; }
+        public Material(Material source) { shader = source?.shader; color = source != null ? source.color : Color.white; }
+        public Shader shader { get; set; }
+        public Color color { get; set; } = Color.white;
+        public Texture mainTexture { get; set; }
+    }
+    public class Shader : Object
+    {
+        public static Shader Find(string name) => new Shader { name = name };
+    }
+
+    public class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+        public Color color { get; set; } = Color.white;
+        public bool flipX { get; set; }
+        public bool flipY { get; set; }
+        public Vector2 size { get; set; }
+        public override Bounds bounds
+        {
+            get
+            {
+                if (sprite == null) return new Bounds(transform.position, Vector3.zero);
+                Bounds b = sprite.bounds;
+                Vector3 s = transform.lossyScale;
+                Vector3 size = new Vector3(Math.Abs(b.size.x * s.x), Math.Abs(b.size.y * s.y), Math.Abs(b.size.z * s.z));
+                return new Bounds(transform.TransformPoint(b.center), size);
+            }
+        }
+    }
+
+    public class MeshRenderer : Renderer { }
+
+    public class LineRenderer : Renderer
+    {
+        List<Vector3> points = new List<Vector3>();
+        public int positionCount
+        {
+            get { return points.Count; }
+            set { while (points.Count < value) points.Add(Vector3.zero); if (points.Count > value) points.RemoveRange(value, points.Count - value); }
+        }
+        public int numPositions { get { return positionCount; } set { positionCount = value; } }
+        public void SetPosition(int index, Vector3 p) => points[index] = p;
+        public Vector3 GetPosition(int index) => points[index];
+        public void SetPositions(Vector3[] ps) { positionCount = ps.Length; for (int i = 0; i < ps.Length; i++) points[i] = ps[i]; }
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public float widthMultiplier { get; set; } = 1f;
+        public bool useWorldSpace { get; set; } = true;
+    }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; set; }
+        public virtual int height { get; set; }
+        public FilterMode filterMode { get; set; }
+        public TextureWrapMode wrapMode { get; set; }
+    }
+    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
+
+    public enum TextureFormat
+    {
+        Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12,
+        PVRTC_RGB2 = 30, PVRTC_RGBA2 = 31, PVRTC_RGB4 = 32, PVRTC_RGBA4 = 33, ETC_RGB4 = 34,
+        ETC2_RGB = 45, ETC2_RGBA1 = 46, ETC2_RGBA8 = 47, ASTC_RGB_4x4 = 48, ASTC_RGBA_4x4 = 54,
+        DXT1Crunched = 28, DXT5Crunched = 29
+    }
+
+    public class Texture2D : Texture
+    {
+        Color[] pixels;
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+        public Texture2D(int width, int height, TextureFormat format, bool mipmap)
+        {
+            this.width = width; this.height = height; this.format = format;
+            pixels = new Color[Math.Max(0, width * height)];
+        }
+        public TextureFormat format { get; }
+        public Color[] GetPixels() => (Color[])pixels.Clone();
+        public void SetPixels(Color[] colors) { if (colors != null) Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
+        public void SetPixels32(Color32[] colors) { for (int i = 0; i < colors.Length && i < pixels.Length; i++) pixels[i] = colors[i]; }
+        public Color GetPixel(int x, int y) => pixels[y * width + x];
+        public void SetPixel(int x, int y, Color c) { pixels[y * width + x] = c; }
+        public void Apply() { }
+        public void Apply(bool updateMipmaps) { }
+        public bool LoadImage(byte[] data) => data != null && data.Length > 0;
+        public byte[] EncodeToPNG() => new byte[0];
+        public static Texture2D whiteTexture => new Texture2D(4, 4);
+        public static Texture2D blackTexture => new Texture2D(4, 4);
+    }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Vector2 pivot { get; private set; }
+        public float pixelsPerUnit { get; private set; } = 100f;
+        public Rect textureRect => rect;
+        public Bounds bounds
+        {
+            get
+            {
+                Vector3 size = new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0);
+                Vector3 center = new Vector3((rect.width / 2f - pivot.x) / pixelsPerUnit, (rect.height / 2f - pivot.y) / pixelsPerUnit, 0);
+                return new Bounds(center, size);
+            }
+        }
+        // pivot is given normalized (0..1) as in Unity; Sprite.pivot reports it in pixels.
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
+        {
+            return new Sprite
+            {
+                texture = texture, rect = rect, pixelsPerUnit = pixelsPerUnit <= 0 ? 100f : pixelsPerUnit,
+                pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), name = texture != null ? texture.name : ""
+            };
+        }
+    }
+
+    public class Mesh : Object
+    {
+        public Vector3[] vertices { get; set; } = new Vector3[0];
+        public int[] triangles { get; set; } = new int[0];
+        public Vector2[] uv { get; set; } = new Vector2[0];
+        public Color[] colors { get; set; } = new Color[0];
+        public int vertexCount => vertices.Length;
+        public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; }
+        public void RecalculateBounds() { }
+        public void RecalculateNormals() { }
+    }
+
+    public class MeshFilter : Component
+    {
+        public Mesh mesh { get; set; }
+        public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
+    }
+
+    public class ParticleSystem : Component
+    {
+        public bool isPlaying { get; private set; }
+        public bool isStopped => !isPlaying;
+        public int playCount { get; private set; }
+        internal MinMaxGradient startColorValue = new MinMaxGradient(Color.white);
+        internal MinMaxCurve startSizeValue = new MinMaxCurve(1f), startLifetimeValue = new MinMaxCurve(5f), startSpeedValue = new MinMaxCurve(5f);
+        internal float durationValue = 5f, simulationSpeedValue = 1f;
+        internal bool loopValue = true, playOnAwakeValue = true;
+        internal int cycleCountValue = 1, tilesX = 1, tilesY = 1;
+        internal bool sheetEnabled;
+
+        public void Play() { isPlaying = true; playCount++; }
+        public void Play(bool withChildren) => Play();
+        public void Stop() { isPlaying = false; }
+        public void Stop(bool withChildren) => Stop();
+        public void Pause() { isPlaying = false; }
+        public void Clear() { }
+        public void Simulate(float t) { }
+        public MainModule main => new MainModule(this);
+        public TextureSheetAnimationModule textureSheetAnimation => new TextureSheetAnimationModule(this);
+
+        public struct MainModule
+        {
+            readonly ParticleSystem ps;
+            internal MainModule(ParticleSystem ps) { this.ps = ps; }
+            public MinMaxGradient startColor { get { return ps.startColorValue; } set { ps.startColorValue = value; } }
+            public MinMaxCurve startSize { get { return ps.startSizeValue; } set { ps.startSizeValue = value; } }
+            public MinMaxCurve startLifetime { get { return ps.startLifetimeValue; } set { ps.startLifetimeValue = value; } }
+            public MinMaxCurve startSpeed { get { return ps.startSpeedValue; } set { ps.startSpeedValue = value; } }
+            public float duration { get { return ps.durationValue; } set { ps.durationValue = value; } }
+            public float simulationSpeed { get { return ps.simulationSpeedValue; } set { ps.simulationSpeedValue = value; } }
+            public bool loop { get { return ps.loopValue; } set { ps.loopValue = value; } }
+            public bool playOnAwake { get { return ps.playOnAwakeValue; } set { ps.playOnAwakeValue = value; } }
+        }
+
+        public struct TextureSheetAnimationModule
+        {
+            readonly ParticleSystem ps;
+            internal TextureSheetAnimationModule(ParticleSystem ps) { this.ps = ps; }
+            public bool enabled { get { return ps.sheetEnabled; } set { ps.sheetEnabled = value; } }
+            public int cycleCount { get { return ps.cycleCountValue; } set { ps.cycleCountValue = value; } }
+            public int numTilesX { get { return ps.tilesX; } set { ps.tilesX = value; } }
+            public int numTilesY { get { return ps.tilesY; } set { ps.tilesY = value; } }
+        }
+
+        public struct MinMaxGradient
+        {
+            public Color color;
+            public Color colorMin, colorMax;
+            public MinMaxGradient(Color color) { this.color = color; colorMin = color; colorMax = color; }
+            public MinMaxGradient(Color min, Color max) { color = max; colorMin = min; colorMax = max; }
+            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
+        }
+
+        public struct MinMaxCurve
+        {
+            public float constant, constantMin, constantMax;
+            public MinMaxCurve(float constant) { this.constant = constant; constantMin = constant; constantMax = constant; }
+            public MinMaxCurve(float min, float max) { constant = max; constantMin = min; constantMax = max; }
+            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
+        }
+    }
+
+    public class Animator : Behaviour
+    {
+        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+        readonly Dictionary<string, int> ints = new Dictionary<string, int>();
+        readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
+        public string lastState { get; private set; }
+        public List<string> played { get; } = new List<string>();
+        public float speed { get; set; } = 1f;
+        public void Play(string stateName) { lastState = stateName; played.Add(stateName); }
+        public void Play(string stateName, int layer) => Play(stateName);
+        public void Play(string stateName, int layer, float normalizedTime) => Play(stateName);
+        public void SetFloat(string name, float value) { floats[name] = value; }
+        public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0f;
+        public void SetInteger(string name, int value) { ints[name] = value; }
+        public int GetInteger(string name) => ints.TryGetValue(name, out var v) ? v : 0;
+        public void SetBool(string name, bool value) { bools[name] = value; }
+        public bool GetBool(string name) => bools.TryGetValue(name, out var v) && v;
+        public void SetTrigger(string name) { lastTrigger = name; }
+        public string lastTrigger { get; private set; }
+    }
+
+    public class AudioClip : Object
+    {
+        public float length { get; private set; }
+        public int samples { get; private set; }
+        public int channels { get; private set; } = 1;
+        public int frequency { get; private set; } = 44100;
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            return new AudioClip
+            {
+                name = name, samples = lengthSamples, channels = channels, frequency = frequency,
+                length = frequency > 0 ? (float)lengthSamples / frequency : 0f
+            };
+        }
+    }
+
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip { get; set; }
+        public bool mute { get; set; }
+        public bool loop { get; set; }
+        public float volume { get; set; } = 1f;
+        public float pitch { get; set; } = 1f;
+        public bool playOnAwake { get; set; } = true;
+        public bool isPlaying { get; private set; }
+        public List<AudioClip> oneShots { get; } = new List<AudioClip>();
+        public void Play() { isPlaying = clip != null; }
+        public void Pause() { isPlaying = false; }
+        public void UnPause() { isPlaying = clip != null; }
+        public void Stop() { isPlaying = false; }
+        public void PlayOneShot(AudioClip c) { oneShots.Add(c); }
+        public void PlayOneShot(AudioClip c, float volumeScale) { oneShots.Add(c); }
+    }
+
+    public class AudioListener : Behaviour
+    {
+        public static float volume { get; set; } = 1f;
+        public static bool pause { get; set; }
+    }
+
+    public struct Keyframe
+    {
+        public float time, value, inTangent, outTangent;
+        public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0; outTangent = 0; }
+        public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
+    }
+
+    [Serializable]
+    public class AnimationCurve
+    {
+        public Keyframe[] keys;
+        public AnimationCurve() { keys = new Keyframe[0]; }
+        public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; Array.Sort(this.keys, (a, b) => a.time.CompareTo(b.time)); }
+        public int length => keys.Length;
+        public Keyframe this[int i] => keys[i];
+        public int AddKey(float time, float value)
+        {
+            var l = new List<Keyframe>(keys) { new Keyframe(time, value) };
+            l.Sort((a, b) => a.time.CompareTo(b.time));
+            keys = l.ToArray();
+            return l.FindIndex(k => k.time == time);
+        }
+        // Linear between keys; clamped outside.
+        public float Evaluate(float t)
+        {
+            if (keys.Length == 0) return 0f;
+            if (t <= keys[0].time) return keys[0].value;
+            for (int i = 1; i < keys.Length; i++)
+            {
+                if (t <= keys[i].time)
+                {
+                    Keyframe a = keys[i - 1], b = keys[i];
+                    float span = b.time - a.time;
+                    return span <= 0 ? b.value : a.value + (b.value - a.value) * (t - a.time) / span;
+                }
+            }
+            return keys[keys.Length - 1].value;
+        }
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
+            new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
+        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
+            new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
+    }
+}

@@ -1,0 +1,168 @@
+// Stand-in for the Unity engine's UnityEngine.Events (UnityEvent, UnityAction) and UnityEngine.UI
+// (Selectable, Button, Toggle, Slider, Image, RawImage, Text) (engine not available here).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        [NonSerialized] internal List<Delegate> calls = new List<Delegate>();
+        public void RemoveAllListeners() => calls.Clear();
+        public int GetPersistentEventCount() => 0;
+        // Instantiate copies an event without its AddListener calls (they are runtime-only, as in Unity).
+        internal UnityEventBase CloneEmpty()
+        {
+            var c = (UnityEventBase)MemberwiseClone();
+            c.calls = new List<Delegate>();
+            return c;
+        }
+        internal void Fire(Action<Delegate> call)
+        {
+            if (!Host.IsMainThread) { Host.Post(() => Fire(call)); return; }
+            foreach (var d in calls.ToArray()) call(d);
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) => calls.Add(call);
+        public void RemoveListener(UnityAction call) => calls.Remove(call);
+        public void Invoke() => Fire(d => ((UnityAction)d)());
+    }
+
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) => calls.Add(call);
+        public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
+        public void Invoke(T0 arg0) => Fire(d => ((UnityAction<T0>)d)(arg0));
+    }
+
+    [Serializable]
+    public class UnityEvent<T0, T1> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1> call) => calls.Add(call);
+        public void RemoveListener(UnityAction<T0, T1> call) => calls.Remove(call);
+        public void Invoke(T0 arg0, T1 arg1) => Fire(d => ((UnityAction<T0, T1>)d)(arg0, arg1));
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public class UIBehaviour : MonoBehaviour
+    {
+        public virtual bool IsActive() => isActiveAndEnabled;
+    }
+}
+
+namespace UnityEngine.UI
+{
+    using UnityEngine.Events;
+    using UnityEngine.EventSystems;
+
+    public class Graphic : UIBehaviour
+    {
+        public virtual Color color { get; set; } = Color.white;
+        public bool raycastTarget { get; set; } = true;
+        public RectTransform rectTransform => transform as RectTransform;
+        public void SetNativeSize() { }
+        public void SetAllDirty() { }
+    }
+
+    public class MaskableGraphic : Graphic
+    {
+        public bool maskable { get; set; } = true;
+    }
+
+    public class Image : MaskableGraphic
+    {
+        public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
+        public Sprite sprite { get; set; }
+        public Sprite overrideSprite { get { return overrideValue ?? sprite; } set { overrideValue = value; } }
+        Sprite overrideValue;
+        public Type type { get; set; }
+        public float fillAmount { get; set; } = 1f;
+        public bool preserveAspect { get; set; }
+    }
+
+    public class RawImage : MaskableGraphic
+    {
+        public Texture texture { get; set; }
+        public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
+    }
+
+    public class Text : MaskableGraphic
+    {
+        public virtual string text { get; set; } = "";
+        public int fontSize { get; set; } = 14;
+    }
+
+    public class Selectable : UIBehaviour
+    {
+        public bool interactable { get; set; } = true;
+        Graphic target;
+        // Unset in code-built objects: the Graphic on the same object, as the editor would set it.
+        public Graphic targetGraphic { get { return target != null ? target : GetComponent<Graphic>(); } set { target = value; } }
+        public Image image { get { return targetGraphic as Image; } set { target = value; } }
+        public virtual bool IsInteractable() => interactable;
+    }
+
+    public class Button : Selectable
+    {
+        [Serializable] public class ButtonClickedEvent : UnityEvent { }
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+    }
+
+    public class Toggle : Selectable
+    {
+        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
+        public ToggleEvent onValueChanged = new ToggleEvent();
+        bool on;
+        public ToggleGroup group { get; set; }
+        public bool isOn
+        {
+            get { return on; }
+            set { if (on == value) return; on = value; onValueChanged.Invoke(value); }
+        }
+        public Graphic graphic;
+    }
+
+    public class ToggleGroup : UIBehaviour
+    {
+        public bool allowSwitchOff { get; set; }
+    }
+
+    public class Slider : Selectable
+    {
+        [Serializable] public class SliderEvent : UnityEvent<float> { }
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+        float val;
+        public float minValue { get; set; } = 0f;
+        public float maxValue { get; set; } = 1f;
+        public bool wholeNumbers { get; set; }
+        public float value
+        {
+            get { return val; }
+            set
+            {
+                float v = Mathf.Clamp(value, minValue, maxValue);
+                if (wholeNumbers) v = Mathf.Round(v);
+                if (v == val) return;
+                val = v; onValueChanged.Invoke(v);
+            }
+        }
+        public float normalizedValue
+        {
+            get { return Mathf.Approximately(minValue, maxValue) ? 0 : Mathf.InverseLerp(minValue, maxValue, val); }
+            set { this.value = Mathf.Lerp(minValue, maxValue, value); }
+        }
+    }
+}
