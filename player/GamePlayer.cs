@@ -1,7 +1,6 @@
 // The stand-in for the engine's player: registers and builds the scenes and prefabs, starts the
 // first scene, runs frames of simulated time and turns a person's commands into input.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using TMPro;

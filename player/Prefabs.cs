@@ -1,6 +1,6 @@
 // The prefabs the game spawns by name from Pool Boss or loads from Resources, built as assets
 // (inside Host.PrefabScope) with the components and wired fields their scripts read.
-using System;
+using System.Collections.Generic;
 using DarkTonic.PoolBoss;
 using Rainbow;
 using TMPro;
@@ -254,7 +254,7 @@ namespace EnginePlayer
             lose.Popup = pm;
             root = lose.gameObject;
             lose.LevelTextMeshPro = B.Tmp("Level", root);
-            lose.Lives = new System.Collections.Generic.List<GameObject>();
+            lose.Lives = new List<GameObject>();
             for (int i = 1; i <= 5; i++) lose.Lives.Add(B.Ui("Life" + i, root));
             lose.LostALifeText = B.Tmp("Lost A Life", root, "You lost a life").gameObject;
             lose.LifeUnlimitedText = B.Tmp("Unlimited Lives", root, "Unlimited lives").gameObject;
@@ -339,10 +339,10 @@ namespace EnginePlayer
             // Not a popup: the friends' scores shown inside the Level Target, Win and Lose popups.
             GameObject compareObj = B.Ui("Facebook Score Compare");
             FacebookScoreCompare compare = compareObj.AddComponent<FacebookScoreCompare>();
-            compare.Slots = new System.Collections.Generic.List<GameObject>();
-            compare.NameTextMeshPros = new System.Collections.Generic.List<TextMeshProUGUI>();
-            compare.ScoreTextMeshPros = new System.Collections.Generic.List<TextMeshProUGUI>();
-            compare.ProfilePictures = new System.Collections.Generic.List<RawImage>();
+            compare.Slots = new List<GameObject>();
+            compare.NameTextMeshPros = new List<TextMeshProUGUI>();
+            compare.ScoreTextMeshPros = new List<TextMeshProUGUI>();
+            compare.ProfilePictures = new List<RawImage>();
             for (int i = 1; i <= 3; i++)
             {
                 GameObject slot = B.Ui("Slot" + i, compareObj);
