@@ -39,7 +39,7 @@ public class FirebaseSnapshotUiWarningPopup : MonoBehaviour
         // Local and cloud now match, so the load status is advanced before friend loading
         // continues.
         Singleton<LoadManager>.Instance.Status = LoadStatus.LoadLocalDatabaseComplete;
-        StartCoroutine(Singleton<LoadManager>.Instance.LoadFriendFirebaseSnapshot());
+        Singleton<LoadManager>.Instance.StartCoroutine(Singleton<LoadManager>.Instance.LoadFriendFirebaseSnapshot());
     }
 
     public void LoadFromLocalButtonOnClick()
@@ -57,7 +57,7 @@ public class FirebaseSnapshotUiWarningPopup : MonoBehaviour
         // attempt.
         yield return StartCoroutine(FirebaseWrapper.SaveToDatabase());
         Singleton<LoadManager>.Instance.Status = LoadStatus.SaveCloudDatabaseComplete;
-        StartCoroutine(Singleton<LoadManager>.Instance.LoadFriendFirebaseSnapshot());
+        Singleton<LoadManager>.Instance.StartCoroutine(Singleton<LoadManager>.Instance.LoadFriendFirebaseSnapshot());
     }
 
 }

@@ -128,10 +128,11 @@ public class LifeManager : MonoBehaviour {
 				AddLife(1);	
 				Rainbow.GameManager.Instance.LifeTimer = mOneLifeRecoveryTime;
 			} else if (duration >= mOneLifeRecoveryTime) {
-				// Whole-second integer math: 1500 s away with 600 s per life adds 2 lives and
-				// takes 300 s off the timer.
-				AddLife((int) duration / (int) mOneLifeRecoveryTime);
-				Rainbow.GameManager.Instance.LifeTimer -= (int) duration % (int) mOneLifeRecoveryTime;
+				// Whole-second integer math from the end of the running timer: timer 100 and 1500 s
+				// away with 600 s per life adds 3 lives and leaves 600 - 200 = 400.
+				int past = (int) (duration - Rainbow.GameManager.Instance.LifeTimer);
+				AddLife(1 + past / (int) mOneLifeRecoveryTime);
+				Rainbow.GameManager.Instance.LifeTimer = mOneLifeRecoveryTime - past % (int) mOneLifeRecoveryTime;
 			} else {
 				AddLife(1);
 				// The seconds past the timer's end carry into the next period, e.g. timer 100,
