@@ -88,5 +88,16 @@ namespace Tests
             Wait(0.7f);
             Assert.True(Has(Popup + "Boss Goal") && !Has(Popup + "Hidden Goal"));
         }
+
+        [Fact]
+        public void RateAutoPopup_ComesOnlyPastLevelTen()
+        {
+            Progress(10);
+            ToMap();
+            Assert.False(Has("Canvas/Rate Auto Popup"));
+            Relaunch(() => Progress(11));
+            Wait(0.5f);
+            Assert.True(Open("Canvas/Rate Auto Popup"));
+        }
     }
 }
