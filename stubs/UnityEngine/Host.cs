@@ -189,9 +189,6 @@ namespace UnityEngine
                 ReplaceTransform(g, type);
                 return g.tr;
             }
-            foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (req != null && g.GetComponent(req) == null) AddComponent(g, req);
             var c = (Component)Activator.CreateInstance(type, true);
             c.go = g;
             g.components.Add(c);
@@ -516,12 +513,6 @@ namespace UnityEngine
             foreach (var t in LiveTree()) if (t.go.activeInHierarchy && t.go.tag == tag) return t.go;
             return null;
         }
-        internal static List<GameObject> FindAllWithTag(string tag)
-        {
-            var l = new List<GameObject>();
-            foreach (var t in LiveTree()) if (t.go.activeInHierarchy && t.go.tag == tag) l.Add(t.go);
-            return l;
-        }
         internal static IEnumerable<Object> FindObjects(Type type)
         {
             foreach (var t in LiveTree())
@@ -546,7 +537,6 @@ namespace UnityEngine
             Compact();
             activeScene = name;
             build();
-            SceneManagement.SceneManager.RaiseLoaded(name);
         }
 
         internal static void RequestScene(string name)

@@ -12,14 +12,7 @@ namespace UnityEngine
     {
         public static float time => (float)World.time;
         public static float deltaTime => Host.FrameTime;
-        public static float unscaledTime => (float)World.time;
-        public static float unscaledDeltaTime => Host.FrameTime;
-        public static float smoothDeltaTime => Host.FrameTime;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float timeSinceLevelLoad => (float)World.time;
         public static float realtimeSinceStartup => (float)World.time;
-        public static int frameCount => World.frame;
-        public static float timeScale { get; set; } = 1f;
     }
 
     public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
@@ -30,7 +23,6 @@ namespace UnityEngine
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public enum KeyCode
@@ -71,18 +63,11 @@ namespace UnityEngine
         public static bool touchSupported => false;
         public static int touchCount => 0;
         public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
-        public static Touch[] touches => new Touch[0];
-        public static bool multiTouchEnabled { get; set; }
-        public static bool mousePresent => true;
         public static Vector3 mousePosition => pos;
         public static bool GetMouseButtonDown(int button) => button == 0 && down;
         public static bool GetMouseButtonUp(int button) => button == 0 && up;
         public static bool GetMouseButton(int button) => button == 0 && held;
         public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => keysDown.Contains(key);
-        public static bool GetKey(KeyCode key) => keysDown.Contains(key);
-        public static bool anyKeyDown => keysDown.Count > 0 || down;
-        public static float GetAxis(string axisName) => 0f;
     }
 
     public enum RuntimePlatform
@@ -91,7 +76,6 @@ namespace UnityEngine
         LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17
     }
 
-    public enum SystemLanguage { English = 10, Unknown = 43 }
 
     public static class Application
     {
@@ -100,25 +84,14 @@ namespace UnityEngine
             get { string p = Host.DataPath; Directory.CreateDirectory(p); return p; }
         }
         public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
-        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-        public static string temporaryCachePath => Path.GetTempPath();
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static bool isMobilePlatform => false;
-        public static bool isEditor => false;
         public static bool isPlaying => true;
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
-        public static string version => "1.0";
         public static string identifier => "com.game.app";
-        public static string productName => "Game";
-        public static string unityVersion => "2017.4";
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         public static void Quit() { Host.QuitRequested = true; }
         public static void OpenURL(string url) { Host.Write("OpenURL " + url); }
     }
 
-    public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
 
     public static class PlayerPrefs
     {
@@ -161,8 +134,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { Values[key] = value; }
         public static void SetFloat(string key, float value) { Values[key] = value; }
         public static void SetString(string key, string value) { Values[key] = value ?? ""; }
-        public static void DeleteKey(string key) { Values.Remove(key); }
-        public static void DeleteAll() { Values.Clear(); }
 
         public static void Save()
         {
@@ -187,14 +158,7 @@ namespace UnityEngine
         public TextAsset() : this("") { }
         public TextAsset(string text) { content = text ?? ""; }
         public string text => content;
-        public byte[] bytes => Encoding.UTF8.GetBytes(content);
         public override string ToString() => content;
-    }
-
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
-        public static ScriptableObject CreateInstance(Type t) => (ScriptableObject)Activator.CreateInstance(t, true);
     }
 
     public static class Resources
@@ -217,41 +181,28 @@ namespace UnityEngine
             return null;
         }
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-        public static void UnloadUnusedAssets() { }
     }
 
     public static class Debug
     {
-        public static bool isDebugBuild => false;
         public static void Log(object message) => Host.Write(Str(message));
         public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Host.Write("Warning: " + Str(message));
         public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Host.Write("Error: " + Str(message));
         public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception e) => Host.Write("Exception: " + e);
         public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) LogError("Assertion failed: " + Str(message)); }
-        public static void DrawLine(Vector3 a, Vector3 b) { }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c, float duration) { }
         static string Str(object m) => m == null ? "Null" : m.ToString();
     }
 
     public static class SystemInfo
     {
         public static string deviceUniqueIdentifier => Host.DeviceId;
-        public static string deviceModel => "Stand-in Device";
-        public static string deviceName => "stand-in";
-        public static string operatingSystem => "Linux";
         public static string graphicsDeviceName => "Stand-in GPU";
-        public static int graphicsMemorySize => 1024;
         public static int maxTextureSize => 4096;
         public static int systemMemorySize => 4096;
-        public static int processorCount => 4;
         public static bool SupportsTextureFormat(TextureFormat format) => format == TextureFormat.ARGB32 || format == TextureFormat.RGBA32 || format == TextureFormat.RGB24 || format == TextureFormat.ETC2_RGBA8;
     }
 
@@ -274,7 +225,6 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue) { Host.Write("RemoteSettings.GetInt " + key + " -> " + defaultValue); return defaultValue; }
         public static float GetFloat(string key, float defaultValue) => defaultValue;
         public static string GetString(string key, string defaultValue) => defaultValue;
-        public static bool GetBool(string key, bool defaultValue) => defaultValue;
         public static bool HasKey(string key) => false;
     }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         [NonSerialized] internal bool awoken;
         [NonSerialized] internal bool started;
-        public bool useGUILayout { get; set; }
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -39,16 +38,13 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine c) { if (c != null && c.owner == this) World.StopCoroutine(c); }
         public void StopCoroutine(IEnumerator routine) => World.StopCoroutines(this, routine);
         public void StopCoroutine(string methodName) => World.StopCoroutinesNamed(this, methodName);
-        public void StopAllCoroutines() => World.StopCoroutines(this, null);
 
         public void Invoke(string methodName, float time) => World.AddInvoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => World.AddInvoke(this, methodName, time, repeatRate);
         public void CancelInvoke() => World.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => World.CancelInvoke(this, methodName);
         public bool IsInvoking() => World.IsInvoking(this, null);
         public bool IsInvoking(string methodName) => World.IsInvoking(this, methodName);
 
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction { }
@@ -81,7 +77,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {

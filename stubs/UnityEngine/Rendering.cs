@@ -10,26 +10,14 @@ namespace UnityEngine
     {
         public static int width { get; internal set; } = 1080;
         public static int height { get; internal set; } = 1920;
-        public static float dpi => 420f;
-        public static bool fullScreen { get; set; } = true;
-        public static int sleepTimeout { get; set; }
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
     }
-    public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
     public class Camera : Behaviour
     {
         public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public Color backgroundColor { get; set; } = Color.black;
         public float depth { get; set; }
         public float aspect => (float)Screen.width / Screen.height;
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
 
         public static Camera main
         {
@@ -53,12 +41,6 @@ namespace UnityEngine
             float h = orthographicSize, w = h * aspect;
             return new Vector3(((p.x - c.x) / w + 1f) * 0.5f * Screen.width, ((p.y - c.y) / h + 1f) * 0.5f * Screen.height, p.z - c.z);
         }
-        public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z));
-        public Vector3 WorldToViewportPoint(Vector3 p)
-        {
-            Vector3 s = WorldToScreenPoint(p);
-            return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z);
-        }
     }
 
     public class Renderer : Component
@@ -66,10 +48,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public string sortingLayerName { get; set; } = "Default";
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public Material material { get; set; }
-        public Material sharedMaterial { get { return material; } set { material = value; } }
-        public bool isVisible => enabled && go.activeInHierarchy;
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
     }
 
@@ -79,7 +57,6 @@ namespace UnityEngine
         public Material(Material source) { shader = source?.shader; color = source != null ? source.color : Color.white; }
         public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
-        public Texture mainTexture { get; set; }
     }
     public class Shader : Object
     {
@@ -90,8 +67,6 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
         public Vector2 size { get; set; }
         public override Bounds bounds
         {
@@ -106,8 +81,6 @@ namespace UnityEngine
         }
     }
 
-    public class MeshRenderer : Renderer { }
-
     public class LineRenderer : Renderer
     {
         List<Vector3> points = new List<Vector3>();
@@ -116,27 +89,17 @@ namespace UnityEngine
             get { return points.Count; }
             set { while (points.Count < value) points.Add(Vector3.zero); if (points.Count > value) points.RemoveRange(value, points.Count - value); }
         }
-        public int numPositions { get { return positionCount; } set { positionCount = value; } }
         public void SetPosition(int index, Vector3 p) => points[index] = p;
         public Vector3 GetPosition(int index) => points[index];
-        public void SetPositions(Vector3[] ps) { positionCount = ps.Length; for (int i = 0; i < ps.Length; i++) points[i] = ps[i]; }
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
-        public bool useWorldSpace { get; set; } = true;
     }
 
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; }
-        public TextureWrapMode wrapMode { get; set; }
     }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
 
     public enum TextureFormat
     {
@@ -158,15 +121,9 @@ namespace UnityEngine
         public TextureFormat format { get; }
         public Color[] GetPixels() => (Color[])pixels.Clone();
         public void SetPixels(Color[] colors) { if (colors != null) Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
-        public void SetPixels32(Color32[] colors) { for (int i = 0; i < colors.Length && i < pixels.Length; i++) pixels[i] = colors[i]; }
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
-        public void SetPixel(int x, int y, Color c) { pixels[y * width + x] = c; }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
-        public bool LoadImage(byte[] data) => data != null && data.Length > 0;
         public byte[] EncodeToPNG() => new byte[0];
-        public static Texture2D whiteTexture => new Texture2D(4, 4);
-        public static Texture2D blackTexture => new Texture2D(4, 4);
     }
 
     public class Sprite : Object
@@ -175,7 +132,6 @@ namespace UnityEngine
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
-        public Rect textureRect => rect;
         public Bounds bounds
         {
             get
@@ -203,37 +159,23 @@ namespace UnityEngine
         public int[] triangles { get; set; } = new int[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
-        public int vertexCount => vertices.Length;
         public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; }
-        public void RecalculateBounds() { }
-        public void RecalculateNormals() { }
     }
 
     public class MeshFilter : Component
     {
         public Mesh mesh { get; set; }
-        public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
     }
 
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public bool isStopped => !isPlaying;
         public int playCount { get; private set; }
         internal MinMaxGradient startColorValue = new MinMaxGradient(Color.white);
-        internal MinMaxCurve startSizeValue = new MinMaxCurve(1f), startLifetimeValue = new MinMaxCurve(5f), startSpeedValue = new MinMaxCurve(5f);
-        internal float durationValue = 5f, simulationSpeedValue = 1f;
-        internal bool loopValue = true, playOnAwakeValue = true;
-        internal int cycleCountValue = 1, tilesX = 1, tilesY = 1;
-        internal bool sheetEnabled;
+        internal int cycleCountValue = 1;
 
         public void Play() { isPlaying = true; playCount++; }
-        public void Play(bool withChildren) => Play();
         public void Stop() { isPlaying = false; }
-        public void Stop(bool withChildren) => Stop();
-        public void Pause() { isPlaying = false; }
-        public void Clear() { }
-        public void Simulate(float t) { }
         public MainModule main => new MainModule(this);
         public TextureSheetAnimationModule textureSheetAnimation => new TextureSheetAnimationModule(this);
 
@@ -242,23 +184,13 @@ namespace UnityEngine
             readonly ParticleSystem ps;
             internal MainModule(ParticleSystem ps) { this.ps = ps; }
             public MinMaxGradient startColor { get { return ps.startColorValue; } set { ps.startColorValue = value; } }
-            public MinMaxCurve startSize { get { return ps.startSizeValue; } set { ps.startSizeValue = value; } }
-            public MinMaxCurve startLifetime { get { return ps.startLifetimeValue; } set { ps.startLifetimeValue = value; } }
-            public MinMaxCurve startSpeed { get { return ps.startSpeedValue; } set { ps.startSpeedValue = value; } }
-            public float duration { get { return ps.durationValue; } set { ps.durationValue = value; } }
-            public float simulationSpeed { get { return ps.simulationSpeedValue; } set { ps.simulationSpeedValue = value; } }
-            public bool loop { get { return ps.loopValue; } set { ps.loopValue = value; } }
-            public bool playOnAwake { get { return ps.playOnAwakeValue; } set { ps.playOnAwakeValue = value; } }
         }
 
         public struct TextureSheetAnimationModule
         {
             readonly ParticleSystem ps;
             internal TextureSheetAnimationModule(ParticleSystem ps) { this.ps = ps; }
-            public bool enabled { get { return ps.sheetEnabled; } set { ps.sheetEnabled = value; } }
             public int cycleCount { get { return ps.cycleCountValue; } set { ps.cycleCountValue = value; } }
-            public int numTilesX { get { return ps.tilesX; } set { ps.tilesX = value; } }
-            public int numTilesY { get { return ps.tilesY; } set { ps.tilesY = value; } }
         }
 
         public struct MinMaxGradient
@@ -268,14 +200,6 @@ namespace UnityEngine
             public MinMaxGradient(Color color) { this.color = color; colorMin = color; colorMax = color; }
             public MinMaxGradient(Color min, Color max) { color = max; colorMin = min; colorMax = max; }
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
-        }
-
-        public struct MinMaxCurve
-        {
-            public float constant, constantMin, constantMax;
-            public MinMaxCurve(float constant) { this.constant = constant; constantMin = constant; constantMax = constant; }
-            public MinMaxCurve(float min, float max) { constant = max; constantMin = min; constantMax = max; }
-            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
     }
 
@@ -292,12 +216,6 @@ namespace UnityEngine
         public void Play(string stateName, int layer, float normalizedTime) => Play(stateName);
         public void SetFloat(string name, float value) { floats[name] = value; }
         public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0f;
-        public void SetInteger(string name, int value) { ints[name] = value; }
-        public int GetInteger(string name) => ints.TryGetValue(name, out var v) ? v : 0;
-        public void SetBool(string name, bool value) { bools[name] = value; }
-        public bool GetBool(string name) => bools.TryGetValue(name, out var v) && v;
-        public void SetTrigger(string name) { lastTrigger = name; }
-        public string lastTrigger { get; private set; }
     }
 
     public class AudioClip : Object
@@ -321,23 +239,13 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public bool mute { get; set; }
         public bool loop { get; set; }
-        public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
-        public bool playOnAwake { get; set; } = true;
         public bool isPlaying { get; private set; }
         public List<AudioClip> oneShots { get; } = new List<AudioClip>();
         public void Play() { isPlaying = clip != null; }
         public void Pause() { isPlaying = false; }
-        public void UnPause() { isPlaying = clip != null; }
         public void Stop() { isPlaying = false; }
         public void PlayOneShot(AudioClip c) { oneShots.Add(c); }
         public void PlayOneShot(AudioClip c, float volumeScale) { oneShots.Add(c); }
-    }
-
-    public class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 
     public struct Keyframe
@@ -355,13 +263,6 @@ namespace UnityEngine
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; Array.Sort(this.keys, (a, b) => a.time.CompareTo(b.time)); }
         public int length => keys.Length;
         public Keyframe this[int i] => keys[i];
-        public int AddKey(float time, float value)
-        {
-            var l = new List<Keyframe>(keys) { new Keyframe(time, value) };
-            l.Sort((a, b) => a.time.CompareTo(b.time));
-            keys = l.ToArray();
-            return l.FindIndex(k => k.time == time);
-        }
         // Linear between keys; clamped outside.
         public float Evaluate(float t)
         {
@@ -379,8 +280,6 @@ namespace UnityEngine
             return keys[keys.Length - 1].value;
         }
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
-            new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
             new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
     }
 }

@@ -18,16 +18,12 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
 
     public struct Scene
     {
         readonly string sceneName;
         internal Scene(string name) { sceneName = name; }
         public string name => sceneName ?? "";
-        public bool isLoaded => !string.IsNullOrEmpty(sceneName);
-        public bool IsValid() => !string.IsNullOrEmpty(sceneName);
-        public int buildIndex => -1;
         public string path => "Assets/Scenes/" + name + ".unity";
         public static bool operator ==(Scene a, Scene b) => a.name == b.name;
         public static bool operator !=(Scene a, Scene b) => a.name != b.name;
@@ -37,12 +33,9 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        public static int sceneCount => 1;
         public static Scene GetActiveScene() => new Scene(World.activeScene);
         public static void LoadScene(string sceneName) => World.RequestScene(sceneName);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => World.RequestScene(sceneName);
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        public static AsyncOperation LoadSceneAsync(string sceneName)
         {
             if (!World.scenes.ContainsKey(sceneName))
             {
@@ -53,7 +46,5 @@ namespace UnityEngine.SceneManagement
             World.asyncOps.Add(op);
             return op;
         }
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        internal static void RaiseLoaded(string name) => sceneLoaded?.Invoke(new Scene(name), LoadSceneMode.Single);
     }
 }

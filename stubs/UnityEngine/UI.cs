@@ -14,8 +14,6 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         [NonSerialized] internal List<Delegate> calls = new List<Delegate>();
-        public void RemoveAllListeners() => calls.Clear();
-        public int GetPersistentEventCount() => 0;
         // Instantiate copies an event without its AddListener calls (they are runtime-only, as in Unity).
         internal UnityEventBase CloneEmpty()
         {
@@ -34,7 +32,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void RemoveListener(UnityAction call) => calls.Remove(call);
         public void Invoke() => Fire(d => ((UnityAction)d)());
     }
 
@@ -42,7 +39,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
         public void Invoke(T0 arg0) => Fire(d => ((UnityAction<T0>)d)(arg0));
     }
 
@@ -50,7 +46,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1> call) => calls.Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => calls.Remove(call);
         public void Invoke(T0 arg0, T1 arg1) => Fire(d => ((UnityAction<T0, T1>)d)(arg0, arg1));
     }
 }
@@ -59,7 +54,6 @@ namespace UnityEngine.EventSystems
 {
     public class UIBehaviour : MonoBehaviour
     {
-        public virtual bool IsActive() => isActiveAndEnabled;
     }
 }
 
@@ -71,38 +65,25 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         public virtual Color color { get; set; } = Color.white;
-        public bool raycastTarget { get; set; } = true;
-        public RectTransform rectTransform => transform as RectTransform;
-        public void SetNativeSize() { }
-        public void SetAllDirty() { }
     }
 
     public class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
         public Sprite sprite { get; set; }
-        public Sprite overrideSprite { get { return overrideValue ?? sprite; } set { overrideValue = value; } }
-        Sprite overrideValue;
-        public Type type { get; set; }
-        public float fillAmount { get; set; } = 1f;
-        public bool preserveAspect { get; set; }
     }
 
     public class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
-        public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
     }
 
     public class Text : MaskableGraphic
     {
         public virtual string text { get; set; } = "";
-        public int fontSize { get; set; } = 14;
     }
 
     public class Selectable : UIBehaviour
@@ -112,7 +93,6 @@ namespace UnityEngine.UI
         // Unset in code-built objects: the Graphic on the same object, as the editor would set it.
         public Graphic targetGraphic { get { return target != null ? target : GetComponent<Graphic>(); } set { target = value; } }
         public Image image { get { return targetGraphic as Image; } set { target = value; } }
-        public virtual bool IsInteractable() => interactable;
     }
 
     public class Button : Selectable
@@ -132,12 +112,10 @@ namespace UnityEngine.UI
             get { return on; }
             set { if (on == value) return; on = value; onValueChanged.Invoke(value); }
         }
-        public Graphic graphic;
     }
 
     public class ToggleGroup : UIBehaviour
     {
-        public bool allowSwitchOff { get; set; }
     }
 
     public class Slider : Selectable
