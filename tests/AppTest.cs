@@ -163,58 +163,11 @@ namespace Tests
             {
                 string show = Show();
                 if (show.Contains("Game UI/Win Popup/Next") || show.Contains("Game UI/Out Of Move Popup/Close")) return;
-                string move = show.Contains("input open") ? FindMove(show) : null;
-                if (move != null) Do(move);
+                List<Move> moves = show.Contains("input open") ? Moves() : null;
+                if (moves != null && moves.Count > 0) Do(moves[0].ToString());
                 Wait(0.1f);
             }
             Assert.Fail("the level did not end\n" + Show());
-        }
-
-        static string FindMove(string show)
-        {
-            // The board's rows, bottom row first; '.' for what is not a movable fruit.
-            List<char[]> g = show.Split('\n').SkipWhile(l => !l.StartsWith("board ")).Skip(2)
-                .TakeWhile(l => l.Length > 3 && char.IsDigit(l[1]))
-                .Select(l => Enumerable.Range(0, (l.Length - 3) / 3)
-                    .Select(c => "BRPYGO".IndexOf(l[3 + 3 * c]) >= 0 && l[5 + 3 * c] != 'l' ? l[3 + 3 * c] : '.').ToArray())
-                .Reverse().ToList();
-            for (int r = 0; r < g.Count; r++)
-            {
-                for (int c = 0; c < g[r].Length; c++)
-                {
-                    if (Swaps(g, r, c, r, c + 1)) return "swipe " + r + " " + c + " right";
-                    if (Swaps(g, r, c, r + 1, c)) return "swipe " + r + " " + c + " up";
-                }
-            }
-            return null;
-        }
-
-        static char At(List<char[]> g, int r, int c)
-        {
-            return r >= 0 && r < g.Count && c >= 0 && c < g[r].Length ? g[r][c] : '.';
-        }
-
-        static bool Swaps(List<char[]> g, int r, int c, int r2, int c2)
-        {
-            char a = At(g, r, c), b = At(g, r2, c2);
-            if (a == '.' || b == '.') return false;
-            g[r][c] = b;
-            g[r2][c2] = a;
-            bool match = Lines(g, r, c) || Lines(g, r2, c2);
-            g[r][c] = a;
-            g[r2][c2] = b;
-            return match;
-        }
-
-        static bool Lines(List<char[]> g, int r, int c)
-        {
-            Func<int, int, int> same = (dr, dc) =>
-            {
-                int n = 1;
-                while (At(g, r + dr * n, c + dc * n) == g[r][c]) n++;
-                return n - 1;
-            };
-            return same(0, 1) + same(0, -1) >= 2 || same(1, 0) + same(-1, 0) >= 2;
         }
     }
 }
