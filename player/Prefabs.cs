@@ -183,11 +183,13 @@ namespace EnginePlayer
         /// A popup: the root carries the popup's script, a child "Panel" its PopupManager (whose
         /// Popup is the root), and a child "Background".
         /// </summary>
-        static T Popup<T>(string name, PT type, OT objectType, out PopupManager manager) where T : MonoBehaviour
+        /// <summary>A popup's root with its script, whose Popup field gets the PopupManager on the child "Panel".</summary>
+        static T Popup<T>(string name, PT type, OT objectType) where T : MonoBehaviour
         {
             GameObject root = B.Ui(name);
             T popup = root.AddComponent<T>();
-            manager = B.AddUi<PopupManager>("Panel", root);
+            PopupManager manager = B.AddUi<PopupManager>("Panel", root);
+            typeof(T).GetField("Popup").SetValue(popup, manager);
             manager.Type = type;
             manager.ObjectType = objectType;
             manager.Direction = PopupManager.MoveDirection.TopToBottom;
@@ -204,10 +206,7 @@ namespace EnginePlayer
 
         static void Popups()
         {
-            PopupManager pm;
-
-            LevelTargetPopup levelTarget = Popup<LevelTargetPopup>("Level Target Popup", PT.DestroyPopup, OT.LevelTargetPopup, out pm);
-            levelTarget.Popup = pm;
+            LevelTargetPopup levelTarget = Popup<LevelTargetPopup>("Level Target Popup", PT.DestroyPopup, OT.LevelTargetPopup);
             GameObject root = levelTarget.gameObject;
             levelTarget.LevelTextMeshPro = B.Tmp("Level", root);
             levelTarget.Star1 = B.Ui("Star1", root);
@@ -223,19 +222,17 @@ namespace EnginePlayer
             B.Btn("Play", root, levelTarget, "PlayButtonOnClick");
             B.Btn("Close", root, levelTarget, "CloseButtonOnClick");
 
-            TargetMessagePopup targetMessage = Popup<TargetMessagePopup>("Target Message Popup", PT.TargetMessagePopup, OT.TargetMessagePopup, out pm);
-            targetMessage.Popup = pm;
+            TargetMessagePopup targetMessage = Popup<TargetMessagePopup>("Target Message Popup", PT.TargetMessagePopup, OT.TargetMessagePopup);
             goals = Goals(targetMessage.gameObject);
             targetMessage.OrderTarget = goals[0];
             targetMessage.ChocolateTarget = goals[1];
             targetMessage.HiddenTarget = goals[2];
             targetMessage.BossTarget = goals[3];
 
-            Popup<WinMessagePopup>("Win Message Popup", PT.WinMessagePopup, OT.WinMessagePopup, out pm).Popup = pm;
-            Popup<NoMatchesPopup>("No Matches Popup", PT.NoMatchesPopup, OT.NoMatchesPopup, out pm).Popup = pm;
+            Popup<WinMessagePopup>("Win Message Popup", PT.WinMessagePopup, OT.WinMessagePopup);
+            Popup<NoMatchesPopup>("No Matches Popup", PT.NoMatchesPopup, OT.NoMatchesPopup);
 
-            WinPopup win = Popup<WinPopup>("Win Popup", PT.WinPopup, OT.WinPopup, out pm);
-            win.Popup = pm;
+            WinPopup win = Popup<WinPopup>("Win Popup", PT.WinPopup, OT.WinPopup);
             root = win.gameObject;
             win.LevelTextMeshPro = B.Tmp("Level", root);
             win.Star1 = B.Ui("Star1", root);
@@ -250,8 +247,7 @@ namespace EnginePlayer
             B.Btn("Share", root, win, "ShareButtonOnClick");
             B.Btn("Close", root, win, "CloseButtonOnClick");
 
-            LosePopup lose = Popup<LosePopup>("Lose Popup", PT.LosePopup, OT.LosePopup, out pm);
-            lose.Popup = pm;
+            LosePopup lose = Popup<LosePopup>("Lose Popup", PT.LosePopup, OT.LosePopup);
             root = lose.gameObject;
             lose.LevelTextMeshPro = B.Tmp("Level", root);
             lose.Lives = new List<GameObject>();
@@ -263,14 +259,12 @@ namespace EnginePlayer
             B.Btn("Replay", root, lose, "ReplayButtonOnClick");
             B.Btn("Close", root, lose, "CloseButtonOnClick");
 
-            OutOfMovePopup outOfMove = Popup<OutOfMovePopup>("Out Of Move Popup", PT.OutOfMovePopup, OT.OutOfMovePopup, out pm);
-            outOfMove.Popup = pm;
+            OutOfMovePopup outOfMove = Popup<OutOfMovePopup>("Out Of Move Popup", PT.OutOfMovePopup, OT.OutOfMovePopup);
             outOfMove.CoinAmount = B.Tmp("Coins", outOfMove.gameObject);
             B.Btn("Buy Moves", outOfMove.gameObject, outOfMove, "BuyMoveButtonOnClick");
             B.Btn("Close", outOfMove.gameObject, outOfMove, "CloseButtonOnClick");
 
-            SettingPopup setting = Popup<SettingPopup>("Setting Popup", PT.DestroyPopup, OT.SettingPopup, out pm);
-            setting.Popup = pm;
+            SettingPopup setting = Popup<SettingPopup>("Setting Popup", PT.DestroyPopup, OT.SettingPopup);
             root = setting.gameObject;
             setting.SoundButton = B.Btn("Sound On", root, setting, "SoundButtonOnClick").gameObject;
             setting.SoundOffButton = B.Btn("Sound Off", root, setting, "SoundButtonOnClick").gameObject;
@@ -283,54 +277,46 @@ namespace EnginePlayer
 
             foreach (string name in new[] { "Rate Popup", "Rate Auto Popup" })
             {
-                RatePopup rate = Popup<RatePopup>(name, PT.RatePopup, OT.RatePopup, out pm);
-                rate.Popup = pm;
+                RatePopup rate = Popup<RatePopup>(name, PT.RatePopup, OT.RatePopup);
                 for (int n = 1; n <= 5; n++) B.Btn("Rate " + n, rate.gameObject, rate, "RateButtonOnClick", n);
                 B.Btn("Don't Show Again", rate.gameObject, rate, "DontShowAgainOnClick");
                 B.Btn("Close", rate.gameObject, rate, "CloseButtonOnClick");
             }
 
-            ShopPopup shop = Popup<ShopPopup>("Shop Popup", PT.DestroyPopup, OT.ShopPopup, out pm);
-            shop.Popup = pm;
+            ShopPopup shop = Popup<ShopPopup>("Shop Popup", PT.DestroyPopup, OT.ShopPopup);
             for (int n = 1; n <= 6; n++) B.Btn("Pack " + n, shop.gameObject, shop, "BuyButtonOnClick", n);
             B.Btn("Close", shop.gameObject, shop, "CloseButtonOnClick");
 
-            Popup<PurchaseSuccessPopup>("Purchase Success Popup", PT.DestroyPopup, OT.PurchaseSuccessPopup, out pm).Popup = pm;
-            Popup<PurchaseFailedPopup>("Purchase Failed Popup", PT.DestroyPopup, OT.PurchaseFailedPopup, out pm).Popup = pm;
+            Popup<PurchaseSuccessPopup>("Purchase Success Popup", PT.DestroyPopup, OT.PurchaseSuccessPopup);
+            Popup<PurchaseFailedPopup>("Purchase Failed Popup", PT.DestroyPopup, OT.PurchaseFailedPopup);
 
-            FirebaseSnapshotUiWarningPopup warning = Popup<FirebaseSnapshotUiWarningPopup>("Firebase Snapshot Ui Warning Popup", PT.FirebaseSnapshotUiWarningPopup, OT.FirebaseSnapshotUiWarningPopup, out pm);
-            warning.Popup = pm;
+            FirebaseSnapshotUiWarningPopup warning = Popup<FirebaseSnapshotUiWarningPopup>("Firebase Snapshot Ui Warning Popup", PT.FirebaseSnapshotUiWarningPopup, OT.FirebaseSnapshotUiWarningPopup);
             B.Btn("Load From Cloud", warning.gameObject, warning, "LoadFromCloudButtonOnClick");
             B.Btn("Load From Local", warning.gameObject, warning, "LoadFromLocalButtonOnClick");
 
-            AskForLifePopup askForLife = Popup<AskForLifePopup>("Ask For Life Popup", PT.DestroyPopup, OT.AskForLifePopup, out pm);
-            askForLife.Popup = pm;
+            AskForLifePopup askForLife = Popup<AskForLifePopup>("Ask For Life Popup", PT.DestroyPopup, OT.AskForLifePopup);
             askForLife.RefillMessageTextMeshPro = B.Tmp("Message", askForLife.gameObject);
             B.Btn("Buy Life", askForLife.gameObject, askForLife, "BuyLifeButtonOnClick");
             B.Btn("Ask For Life", askForLife.gameObject, askForLife, "AskForLifeButtonOnClick");
             B.Btn("Close", askForLife.gameObject, askForLife, "CloseButtonOnClick");
 
-            Popup<ConnectingFacebookPopup>("Connecting Facebook Popup", PT.DestroyPopup, OT.ConnectingFacebookPopup, out pm).Popup = pm;
-            Popup<ConnectingStorePopup>("Connecting Store Popup", PT.ConnectingStorePopup, OT.ConnectingStorePopup, out pm).Popup = pm;
+            Popup<ConnectingFacebookPopup>("Connecting Facebook Popup", PT.DestroyPopup, OT.ConnectingFacebookPopup);
+            Popup<ConnectingStorePopup>("Connecting Store Popup", PT.ConnectingStorePopup, OT.ConnectingStorePopup);
 
-            ConnectSuccessPopup success = Popup<ConnectSuccessPopup>("Connect Success Popup", PT.ConnectSuccessPopup, OT.ConnectSuccessPopup, out pm);
-            success.Popup = pm;
+            ConnectSuccessPopup success = Popup<ConnectSuccessPopup>("Connect Success Popup", PT.ConnectSuccessPopup, OT.ConnectSuccessPopup);
             B.Btn("Close", success.gameObject, success, "CloseButtonOnClick");
 
-            ConnectionFailedPopup failed = Popup<ConnectionFailedPopup>("Connection Failed Popup", PT.DestroyPopup, OT.ConnectionFailedPopup, out pm);
-            failed.Popup = pm;
+            ConnectionFailedPopup failed = Popup<ConnectionFailedPopup>("Connection Failed Popup", PT.DestroyPopup, OT.ConnectionFailedPopup);
             B.Btn("Close", failed.gameObject, failed, "CloseButtonOnClick");
 
-            DisconnectedPopup disconnected = Popup<DisconnectedPopup>("Disconnected Popup", PT.DestroyPopup, OT.DisconnectedPopup, out pm);
-            disconnected.Popup = pm;
+            DisconnectedPopup disconnected = Popup<DisconnectedPopup>("Disconnected Popup", PT.DestroyPopup, OT.DisconnectedPopup);
             B.Btn("Close", disconnected.gameObject, disconnected, "CloseButtonOnClick");
 
             string[] boosterNames = { "Single Booster Popup", "Horizontal Booster Popup", "Vertical Booster Popup" };
             OT[] boosterTypes = { OT.SingleBoosterPopup, OT.HorizontalBoosterPopup, OT.VerticalBoosterPopup };
             for (int i = 0; i < 3; i++)
             {
-                BoosterPopup booster = Popup<BoosterPopup>(boosterNames[i], PT.DestroyPopup, boosterTypes[i], out pm);
-                booster.Popup = pm;
+                BoosterPopup booster = Popup<BoosterPopup>(boosterNames[i], PT.DestroyPopup, boosterTypes[i]);
                 booster.MyCoinTextMeshPro = B.Tmp("Coins", booster.gameObject);
                 B.Btn("Buy", booster.gameObject, booster, "BuyButtonOnClick");
                 B.Btn("Close", booster.gameObject, booster, "CloseButtonOnClick");
