@@ -17,7 +17,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
-using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 
 namespace Firebase.Database
@@ -139,32 +138,7 @@ namespace Firebase.Database
         {
             if (!File.Exists(FilePath)) return null;
             string text = File.ReadAllText(FilePath);
-            return string.IsNullOrWhiteSpace(text) ? null : FromJson(JsonNode.Parse(text));
-        }
-
-        static object FromJson(JsonNode n)
-        {
-            if (n == null) return null;
-            JsonObject o = n as JsonObject;
-            if (o != null)
-            {
-                Dictionary<string, object> d = new Dictionary<string, object>();
-                foreach (KeyValuePair<string, JsonNode> p in o) d[p.Key] = FromJson(p.Value);
-                return d;
-            }
-            JsonArray a = n as JsonArray;
-            if (a != null) return a.Select(FromJson).ToList();
-            JsonValue v = (JsonValue)n;
-            switch (v.GetValueKind())
-            {
-                case JsonValueKind.String: return v.GetValue<string>();
-                case JsonValueKind.True: return true;
-                case JsonValueKind.False: return false;
-                case JsonValueKind.Number:
-                    long l;
-                    return v.TryGetValue(out l) ? (object)l : v.GetValue<double>();
-                default: return null;
-            }
+            return string.IsNullOrWhiteSpace(text) ? null : MiniJSON.Json.Deserialize(text);
         }
 
         /// <summary>The value as the server keeps it: long, double, string, bool, Dictionary, List; empty means null.</summary>
