@@ -125,30 +125,7 @@ namespace EnginePlayer
         /// <summary>The active object at a path of names from a root, e.g. "Canvas/Map/Content".</summary>
         public static GameObject Find(string path)
         {
-            string[] names = path.Split('/');
-            foreach (GameObject root in Host.Roots())
-            {
-                if (root && root.activeSelf && root.name == names[0])
-                {
-                    Transform found = Descend(root.transform, names, 1);
-                    if (found) return found.gameObject;
-                }
-            }
-            return null;
-        }
-
-        static Transform Descend(Transform t, string[] names, int i)
-        {
-            if (i == names.Length) return t;
-            foreach (Transform child in t)
-            {
-                if (child.gameObject.activeSelf && child.name == names[i])
-                {
-                    Transform found = Descend(child, names, i + 1);
-                    if (found) return found;
-                }
-            }
-            return null;
+            return GameObject.Find("/" + path);
         }
 
         string Click(string path)
