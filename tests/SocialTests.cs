@@ -31,14 +31,20 @@ namespace Tests
         {
             Graph(session: true, requests: @"[{""id"": ""1"", ""from"": ""1002"", ""to"": ""1001"", ""data"": ""SENDLIFE"", ""message"": ""life""},
                 {""id"": ""2"", ""from"": ""1003"", ""to"": ""1001"", ""data"": ""ASKFOR"", ""message"": ""ask""}]");
-            Lives(3, 1000, 0);
+            Lives(5, 1000, 0);
             ToMapSignedIn();
+            // A second visit to the map: the first visit's menu bar, now destroyed, still listens.
+            PlayLevel(1);
+            Do("click Game UI/Pause");
+            Wait(0.7f);
+            Do("click Game UI/Setting Popup/Home");
+            Wait(0.5f);
             Do("click " + Bar + "Messages");
             Wait(0.7f);
             string rows = Bar + "Message Panel/Requests/Content/";
             Do("click " + rows + "Send Request Ui(Clone)/Get Life");
             Wait(0.5f);
-            Assert.Equal("4", Text("Canvas/Header Bar/Lives"));
+            Assert.Equal("5", Text("Canvas/Header Bar/Lives"));
             Assert.Equal(new[] { "1003>1001 ASKFOR: ask" }, Requests());
             Assert.False(Has(rows + "Send Request Ui(Clone)"));
 

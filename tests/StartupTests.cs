@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using Xunit;
 
 namespace Tests
@@ -16,7 +15,6 @@ namespace Tests
             {
                 frames.Add(Text(path));
                 Assert.DoesNotContain("Connecting Facebook Popup", Show());
-                Thread.Sleep(1);
                 Wait(1 / 60f);
             }
             Assert.True(Show().StartsWith("scene: " + scene + "\n"), string.Join(" | ", frames.Distinct()));

@@ -1,6 +1,7 @@
 using Firebase.Analytics;
 using Firebase.Auth;
 using Firebase.Database;
+using Firebase.Extensions;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -28,9 +29,8 @@ namespace Rainbow
                 FirebaseAuth auth = FirebaseAuth.DefaultInstance;
                 Credential credential = FacebookAuthProvider.GetCredential(FacebookWrapper.ClientToken());
 
-                // The continuation may run off Unity's main thread; failure or cancellation is
-                // silent, with no event.
-                auth.SignInWithCredentialAsync(credential).ContinueWith(delegate (Task<FirebaseUser> task)
+                // Failure or cancellation is silent, with no event.
+                auth.SignInWithCredentialAsync(credential).ContinueWithOnMainThread(delegate (Task<FirebaseUser> task)
                 {
                     if (task.IsCanceled)
                     {

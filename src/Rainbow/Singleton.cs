@@ -10,24 +10,20 @@ namespace Rainbow
     public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
     {
         private static T mInstance;
-        private static readonly object mLock = new object();
 
         public static T Instance
         {
             get
             {
-                lock (mLock)
+                if (mInstance == null)
                 {
-                    if (mInstance == null)
-                    {
-                        GameObject singleton = new GameObject("(singleton) " + typeof(T).Name);
-                        singleton.SetActive(false);
-                        mInstance = singleton.AddComponent<T>();
-                        DontDestroyOnLoad(singleton);
-                        singleton.SetActive(true);
-                    }
-                    return mInstance;
+                    GameObject singleton = new GameObject("(singleton) " + typeof(T).Name);
+                    singleton.SetActive(false);
+                    mInstance = singleton.AddComponent<T>();
+                    DontDestroyOnLoad(singleton);
+                    singleton.SetActive(true);
                 }
+                return mInstance;
             }
         }
     }

@@ -1,8 +1,9 @@
-// Stand-in for the Firebase Unity SDK's core and Auth (namespaces Firebase, Firebase.Auth):
-// sign-in with a Facebook credential succeeds when the token is the one the Facebook stand-in
-// issued for the account logged in now (Facebook.Unity.AccessToken.TokenString); otherwise the
-// task faults with a FirebaseException. As in the SDK, ContinueWith on the task runs on a
-// thread-pool thread.
+// Stand-in for the Firebase Unity SDK's core, its task extensions and Auth (namespaces Firebase,
+// Firebase.Extensions, Firebase.Auth): sign-in with a Facebook credential succeeds when the token is
+// the one the Facebook stand-in issued for the account logged in now
+// (Facebook.Unity.AccessToken.TokenString); otherwise the task faults with a FirebaseException.
+// As in the SDK, a plain ContinueWith on the task runs on a thread-pool thread, and
+// ContinueWithOnMainThread runs on the main thread on a later frame.
 using System;
 using System.Threading.Tasks;
 
@@ -11,6 +12,23 @@ namespace Firebase
     public class FirebaseException : Exception
     {
         public FirebaseException(string message) : base(message) { }
+    }
+}
+
+namespace Firebase.Extensions
+{
+    public static class TaskExtension
+    {
+        public static Task ContinueWithOnMainThread<T>(this Task<T> task, Action<Task<T>> continuation)
+        {
+            var done = new TaskCompletionSource<bool>();
+            task.ContinueWith(t => UnityEngine.Host.Post(delegate
+            {
+                try { continuation(t); done.SetResult(true); }
+                catch (Exception e) { done.SetException(e); }
+            }), TaskContinuationOptions.ExecuteSynchronously);
+            return done.Task;
+        }
     }
 }
 

@@ -7,9 +7,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace UnityEngine
 {
@@ -79,20 +77,9 @@ namespace UnityEngine
         public static void Frame()
         {
             World.mainThread = Thread.CurrentThread.ManagedThreadId;
-            // The frame runs as a task of a main-thread scheduler, so a continuation the game makes
-            // (Firebase's ContinueWith) comes back on the main thread at the next frame.
-            Task frame = new Task(World.RunFrame);
-            frame.RunSynchronously(MainScheduler.Instance);
-            if (frame.IsFaulted) ExceptionDispatchInfo.Capture(frame.Exception.InnerException).Throw();
+            World.RunFrame();
         }
 
-        sealed class MainScheduler : TaskScheduler
-        {
-            internal static readonly MainScheduler Instance = new MainScheduler();
-            protected override void QueueTask(Task task) { Post(() => TryExecuteTask(task)); }
-            protected override bool TryExecuteTaskInline(Task task, bool wasQueued) { return IsMainThread && TryExecuteTask(task); }
-            protected override IEnumerable<Task> GetScheduledTasks() { return null; }
-        }
         internal static void RaiseTick() => Tick?.Invoke();
 
         public static void Run(float seconds)

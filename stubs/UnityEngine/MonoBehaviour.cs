@@ -14,12 +14,7 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
-            if (!Host.IsMainThread)
-            {
-                var c = new Coroutine(this, routine);
-                Host.Post(() => World.StartCoroutine(c));
-                return c;
-            }
+            if (!Host.IsMainThread) throw new UnityException("StartCoroutine can only be called from the main thread.");
             if (destroyed || go == null || !go.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");

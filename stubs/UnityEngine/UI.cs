@@ -23,8 +23,9 @@ namespace UnityEngine.Events
         }
         internal void Fire(Action<Delegate> call)
         {
-            if (!Host.IsMainThread) { Host.Post(() => Fire(call)); return; }
-            foreach (var d in calls.ToArray()) call(d);
+            // As in the engine, a listener whose target is a destroyed object is skipped.
+            foreach (var d in calls.ToArray())
+                if (!(d.Target is Object o) || o != null) call(d);
         }
     }
 
