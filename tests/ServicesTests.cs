@@ -1,3 +1,4 @@
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -20,16 +21,16 @@ namespace Tests
         }
 
         [Fact]
-        public void Ads_ShowBeforeTheWinPopup_PastLevelTwo_AndNotAgainWithinMinutes()
+        public void Ads_ShowBeforeTheWinPopup_PastTheRemoteLevel_AndNotAgainWithinMinutes()
         {
-            Progress(2, 3, 3);
             ToMap();
-            Assert.True(Logged("RemoteSettings.Updated subscribed"));
             Win(1);
             Assert.Equal(0, CountLogged("Ad: interstitial shown"));
-            Win(3);
+            // The remote settings server lowers the level; the minutes keep their default.
+            Relaunch(() => File.WriteAllText(Path.Combine(Host.SocialPath, "remote.json"), @"{""ShowAdLevel"": 0}"));
+            Win(1);
             Assert.Equal(1, CountLogged("Ad: interstitial shown"));
-            Win(3);
+            Win(1);
             Assert.Equal(1, CountLogged("Ad: interstitial shown"));
         }
 

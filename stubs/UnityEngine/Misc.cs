@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's services (Time, Input, Application, PlayerPrefs, Resources, TextAsset,
-// Debug, SystemInfo, QualitySettings, RemoteSettings, Analytics) (engine not available here).
+// Debug, SystemInfo, QualitySettings, Analytics) (engine not available here).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -210,22 +210,6 @@ namespace UnityEngine
     {
         public static int vSyncCount { get; set; } = 1;
         public static int antiAliasing { get; set; }
-    }
-
-    public static class RemoteSettings
-    {
-        public delegate void UpdatedEventHandler();
-        static UpdatedEventHandler updated;
-        public static event UpdatedEventHandler Updated
-        {
-            add { updated += value; Host.Write("RemoteSettings.Updated subscribed"); }
-            remove { updated -= value; }
-        }
-        public static int GetInt(string key) => GetInt(key, 0);
-        public static int GetInt(string key, int defaultValue) { Host.Write("RemoteSettings.GetInt " + key + " -> " + defaultValue); return defaultValue; }
-        public static float GetFloat(string key, float defaultValue) => defaultValue;
-        public static string GetString(string key, string defaultValue) => defaultValue;
-        public static bool HasKey(string key) => false;
     }
 }
 
