@@ -1,5 +1,6 @@
-// Small builders for the objects the player puts in scenes and prefabs. The art is not here:
-// every sprite is a blank placeholder of a given size, every sound a silent clip.
+// Part of the stand-in for the engine's player: small builders for the objects the player puts in
+// scenes and prefabs. The art is not here: every sprite is a blank placeholder of a given size,
+// every sound a silent clip.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

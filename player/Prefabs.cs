@@ -1,5 +1,6 @@
-// The prefabs the game spawns by name from Pool Boss or loads from Resources, built as assets
-// (inside Host.PrefabScope) with the components and wired fields their scripts read.
+// Part of the stand-in for the engine's player: the prefabs the game spawns by name from Pool Boss or
+// loads from Resources, built as assets (inside Host.PrefabScope) with the components and wired
+// fields their scripts read.
 using System.Collections.Generic;
 using DarkTonic.PoolBoss;
 using Rainbow;
@@ -179,10 +180,6 @@ namespace EnginePlayer
             Host.RegisterResource("Ask Request UI", ask);
         }
 
-        /// <summary>
-        /// A popup: the root carries the popup's script, a child "Panel" its PopupManager (whose
-        /// Popup is the root), and a child "Background".
-        /// </summary>
         /// <summary>A popup's root with its script, whose Popup field gets the PopupManager on the child "Panel".</summary>
         static T Popup<T>(string name, PT type, OT objectType) where T : MonoBehaviour
         {

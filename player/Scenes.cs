@@ -1,5 +1,5 @@
-// The scenes, built in code with the objects the scripts look up (names, tags) and the fields
-// and button calls the scenes bind.
+// Part of the stand-in for the engine's player: the scenes, built in code with the objects the
+// scripts look up (names, tags) and the fields and button calls the scenes bind.
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;

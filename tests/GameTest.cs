@@ -14,7 +14,7 @@ namespace Tests
 {
     /// <summary>
     /// Each test plays on a fresh install: its own data folder and social folder, and a world the
-    /// player builds anew. Restart() starts the game again on the same folders.
+    /// player builds anew.
     /// </summary>
     public abstract class GameTest : IDisposable
     {
@@ -40,13 +40,6 @@ namespace Tests
             }
             Player = new GamePlayer(scene);
             return Player;
-        }
-
-        /// <summary>Quits the running game and starts it again on the same data.</summary>
-        protected GamePlayer Restart(string scene = "Load Scene")
-        {
-            Player.Command("quit");
-            return Start(scene);
         }
 
         /// <summary>Runs commands; fails on a command that reports a problem.</summary>

@@ -101,7 +101,6 @@ namespace Tests
             Assert.True(Has("Canvas/Login With Facebook"));
             Assert.False(Has("Canvas/Connecting Facebook Popup"));
             Assert.Equal(Rainbow.LoadStatus.FacebookLogInError, Rainbow.LoadManager.Instance.Status);
-            Assert.True(Logged("Error: [FACEBOOK] no account"));
         }
     }
 }

@@ -47,13 +47,11 @@ namespace Firebase.Auth
 
     public class FirebaseUser
     {
-        internal FirebaseUser(string userId, string displayName)
+        internal FirebaseUser(string userId)
         {
             UserId = userId;
-            DisplayName = displayName;
         }
         public string UserId { get; private set; }
-        public string DisplayName { get; private set; }
     }
 
     public class FirebaseAuth
@@ -82,8 +80,7 @@ namespace Firebase.Auth
             {
                 return Task.FromException<FirebaseUser>(new FirebaseException("The supplied auth credential is malformed or has expired."));
             }
-            string name = Facebook.Unity.Graph.Load().NameOf(account);
-            CurrentUser = new FirebaseUser("firebase-" + account, name);
+            CurrentUser = new FirebaseUser("firebase-" + account);
             return Task.FromResult(CurrentUser);
         }
 

@@ -150,7 +150,7 @@ namespace UnityEngine
         internal static string activeScene = "";
         internal static string pendingScene;
 
-        internal sealed class InvokeEntry { public MonoBehaviour mb; public string name; public double at; public float repeat; }
+        internal sealed class InvokeEntry { public MonoBehaviour mb; public string name; public double at; }
 
         // ---------- registration ----------
         internal static void AttachTransform(GameObject g, Type trType)
@@ -276,7 +276,7 @@ namespace UnityEngine
         static void StopTree(Transform t)
         {
             foreach (var c in t.go.components)
-                if (c is MonoBehaviour mb) StopCoroutines(mb, null);
+                if (c is MonoBehaviour mb) StopCoroutines(mb);
             foreach (var ch in t.children) StopTree(ch);
         }
 
@@ -343,24 +343,17 @@ namespace UnityEngine
             }
         }
 
-        internal static void StopCoroutine(Coroutine c) { c.done = true; }
-        internal static void StopCoroutines(MonoBehaviour mb, IEnumerator routine)
+        internal static void StopCoroutines(MonoBehaviour mb)
         {
-            foreach (var c in coroutines) if (c.owner == mb && (routine == null || c.routine == routine)) c.done = true;
-        }
-        internal static void StopCoroutinesNamed(MonoBehaviour mb, string methodName)
-        {
-            foreach (var c in coroutines)
-                if (c.owner == mb && c.routine.GetType().Name.Contains("<" + methodName + ">")) c.done = true;
+            foreach (var c in coroutines) if (c.owner == mb) c.done = true;
         }
 
         // ---------- invoke ----------
-        internal static void AddInvoke(MonoBehaviour mb, string name, float t, float repeat)
+        internal static void AddInvoke(MonoBehaviour mb, string name, float t)
         {
-            invokes.Add(new InvokeEntry { mb = mb, name = name, at = time + t, repeat = repeat });
+            invokes.Add(new InvokeEntry { mb = mb, name = name, at = time + t });
         }
-        internal static void CancelInvoke(MonoBehaviour mb, string name) => invokes.RemoveAll(e => e.mb == mb && (name == null || e.name == name));
-        internal static bool IsInvoking(MonoBehaviour mb, string name) => invokes.Exists(e => e.mb == mb && (name == null || e.name == name));
+        internal static void CancelInvoke(MonoBehaviour mb) => invokes.RemoveAll(e => e.mb == mb);
 
         // ---------- destroy ----------
         internal static void Destroy(Object obj, float t)
@@ -385,7 +378,7 @@ namespace UnityEngine
                 if (c is Transform) return;
                 c.destroyed = true;
                 c.go?.components.Remove(c);
-                if (c is MonoBehaviour mb) { StopCoroutines(mb, null); CancelInvoke(mb, null); }
+                if (c is MonoBehaviour mb) { StopCoroutines(mb); CancelInvoke(mb); }
             }
             else obj.destroyed = true;
         }
@@ -396,7 +389,7 @@ namespace UnityEngine
             foreach (var c in g.components)
             {
                 c.destroyed = true;
-                if (c is MonoBehaviour mb) { StopCoroutines(mb, null); CancelInvoke(mb, null); }
+                if (c is MonoBehaviour mb) { StopCoroutines(mb); CancelInvoke(mb); }
             }
             foreach (var ch in g.tr.children) MarkTree(ch.go);
         }
@@ -571,7 +564,7 @@ namespace UnityEngine
             foreach (var e in invokes.ToArray())
             {
                 if (e.mb.destroyed || time < e.at - 1e-6 || !invokes.Contains(e)) continue;
-                if (e.repeat > 0) e.at += e.repeat; else invokes.Remove(e);
+                invokes.Remove(e);
                 CallMessage(e.mb, e.name, null);
             }
 

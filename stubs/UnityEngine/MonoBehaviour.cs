@@ -24,22 +24,7 @@ namespace UnityEngine
             World.StartCoroutine(co);
             return co;
         }
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var r = World.CallMessage(this, methodName, value == null ? null : new[] { value }) as IEnumerator;
-            return r != null ? StartCoroutine(r) : null;
-        }
-        public void StopCoroutine(Coroutine c) { if (c != null && c.owner == this) World.StopCoroutine(c); }
-        public void StopCoroutine(IEnumerator routine) => World.StopCoroutines(this, routine);
-        public void StopCoroutine(string methodName) => World.StopCoroutinesNamed(this, methodName);
-
-        public void Invoke(string methodName, float time) => World.AddInvoke(this, methodName, time, -1f);
-        public void CancelInvoke() => World.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => World.CancelInvoke(this, methodName);
-        public bool IsInvoking() => World.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => World.IsInvoking(this, methodName);
-
+        public void Invoke(string methodName, float time) => World.AddInvoke(this, methodName, time);
     }
 
     public class YieldInstruction { }
@@ -64,13 +49,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly double end;
-        public WaitForSecondsRealtime(float time) { end = World.time + time; }
-        public override bool keepWaiting => World.time < end - 1e-6;
-    }
-
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
@@ -88,27 +66,14 @@ namespace UnityEngine
         public override bool keepWaiting => !predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
-
     // Downloads are not made: the request is done one frame after it was created and its texture is blank.
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         readonly int frame;
         Texture2D tex;
-        public WWW(string url) { this.url = url; frame = World.frame; }
-        public string url { get; }
+        public WWW(string url) { frame = World.frame; }
         public bool isDone => World.frame > frame;
-        public float progress => isDone ? 1f : 0f;
-        public string error => null;
-        public string text => "";
-        public byte[] bytes => new byte[0];
         public Texture2D texture => tex ?? (tex = new Texture2D(2, 2));
         public override bool keepWaiting => !isDone;
-        public void Dispose() { }
     }
 }

@@ -33,9 +33,6 @@ namespace UnityEngine
         public override string ToString() => IsNull(this) ? "null" : name + " (" + GetType().FullName + ")";
 
         public static void Destroy(Object obj) => World.Destroy(obj, 0f);
-        public static void Destroy(Object obj, float t) => World.Destroy(obj, t);
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) World.DestroyNow(obj); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
         public static void DontDestroyOnLoad(Object target) => World.DontDestroyOnLoad(target);
 
         public static Object Instantiate(Object original) => World.Instantiate(original, null, false, null, null);

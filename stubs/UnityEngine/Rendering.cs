@@ -51,18 +51,6 @@ namespace UnityEngine
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
     }
 
-    public class Material : Object
-    {
-        public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source?.shader; color = source != null ? source.color : Color.white; }
-        public Shader shader { get; set; }
-        public Color color { get; set; } = Color.white;
-    }
-    public class Shader : Object
-    {
-        public static Shader Find(string name) => new Shader { name = name };
-    }
-
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
@@ -157,9 +145,6 @@ namespace UnityEngine
     {
         public Vector3[] vertices { get; set; } = new Vector3[0];
         public int[] triangles { get; set; } = new int[0];
-        public Vector2[] uv { get; set; } = new Vector2[0];
-        public Color[] colors { get; set; } = new Color[0];
-        public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; }
     }
 
     public class MeshFilter : Component
@@ -206,30 +191,19 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        readonly Dictionary<string, int> ints = new Dictionary<string, int>();
-        readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         public string lastState { get; private set; }
-        public List<string> played { get; } = new List<string>();
-        public float speed { get; set; } = 1f;
-        public void Play(string stateName) { lastState = stateName; played.Add(stateName); }
-        public void Play(string stateName, int layer) => Play(stateName);
-        public void Play(string stateName, int layer, float normalizedTime) => Play(stateName);
+        public void Play(string stateName) { lastState = stateName; }
         public void SetFloat(string name, float value) { floats[name] = value; }
-        public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0f;
     }
 
     public class AudioClip : Object
     {
         public float length { get; private set; }
-        public int samples { get; private set; }
-        public int channels { get; private set; } = 1;
-        public int frequency { get; private set; } = 44100;
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
             return new AudioClip
             {
-                name = name, samples = lengthSamples, channels = channels, frequency = frequency,
-                length = frequency > 0 ? (float)lengthSamples / frequency : 0f
+                name = name, length = frequency > 0 ? (float)lengthSamples / frequency : 0f
             };
         }
     }

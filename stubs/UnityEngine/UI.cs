@@ -7,8 +7,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     [Serializable]
     public abstract class UnityEventBase
@@ -41,13 +39,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
         public void Invoke(T0 arg0) => Fire(d => ((UnityAction<T0>)d)(arg0));
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) => calls.Add(call);
-        public void Invoke(T0 arg0, T1 arg1) => Fire(d => ((UnityAction<T0, T1>)d)(arg0, arg1));
     }
 }
 
@@ -107,7 +98,6 @@ namespace UnityEngine.UI
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         public ToggleEvent onValueChanged = new ToggleEvent();
         bool on;
-        public ToggleGroup group { get; set; }
         public bool isOn
         {
             get { return on; }
@@ -115,33 +105,20 @@ namespace UnityEngine.UI
         }
     }
 
-    public class ToggleGroup : UIBehaviour
-    {
-    }
-
     public class Slider : Selectable
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
         float val;
-        public float minValue { get; set; } = 0f;
-        public float maxValue { get; set; } = 1f;
-        public bool wholeNumbers { get; set; }
         public float value
         {
             get { return val; }
             set
             {
-                float v = Mathf.Clamp(value, minValue, maxValue);
-                if (wholeNumbers) v = Mathf.Round(v);
+                float v = Mathf.Clamp01(value);
                 if (v == val) return;
                 val = v; onValueChanged.Invoke(v);
             }
-        }
-        public float normalizedValue
-        {
-            get { return Mathf.Approximately(minValue, maxValue) ? 0 : Mathf.InverseLerp(minValue, maxValue, val); }
-            set { this.value = Mathf.Lerp(minValue, maxValue, value); }
         }
     }
 }
