@@ -1,8 +1,12 @@
 // The stand-in for the engine's player: registers and builds the scenes and prefabs, starts the
 // first scene, runs frames of simulated time and turns a person's commands into input.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
+using System.Reflection;
 using System.Text;
+using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -18,6 +22,9 @@ namespace EnginePlayer
     public sealed class GamePlayer
     {
         public bool Quitting { get; private set; }
+
+        // How many of each source's one-shots the previous show listed.
+        readonly Dictionary<AudioSource, int> oneShotsShown = new Dictionary<AudioSource, int>();
 
         /// <summary>Starts a fresh world at firstScene ("Load Scene" unless named).</summary>
         public GamePlayer(string firstScene = "Load Scene")
@@ -198,8 +205,9 @@ namespace EnginePlayer
         }
 
         /// <summary>
-        /// The active scene; every active object's path, with its text, and [off]/[on] for toggles
-        /// and [disabled] for buttons that can't be pressed; then the board's grid.
+        /// The active scene; every active object's path, with its text, [off]/[on] for toggles,
+        /// [disabled] for buttons that can't be pressed and the sound of an audio source; then the
+        /// board's grid.
         /// </summary>
         public string Show()
         {
@@ -214,7 +222,7 @@ namespace EnginePlayer
             return sb.ToString().TrimEnd('\n');
         }
 
-        static void ShowObject(StringBuilder sb, Transform t, string path)
+        void ShowObject(StringBuilder sb, Transform t, string path)
         {
             sb.Append(path);
             TMP_Text tmp = t.GetComponent<TMP_Text>();
@@ -225,6 +233,8 @@ namespace EnginePlayer
             if (toggle) sb.Append(toggle.isOn ? " [on]" : " [off]");
             Button button = t.GetComponent<Button>();
             if (button && !button.interactable) sb.Append(" [disabled]");
+            AudioSource source = t.GetComponent<AudioSource>();
+            if (source) ShowSound(sb, source);
             sb.Append('\n');
             // The board's pieces, tiles and borders are shown as the grid below.
             if (t.GetComponent<Board>()) return;
@@ -234,21 +244,39 @@ namespace EnginePlayer
             }
         }
 
+        /// <summary>
+        /// " [clip NAME, playing|stopped]" (", muted" when muted), then the one-shot clips played
+        /// since the previous show.
+        /// </summary>
+        void ShowSound(StringBuilder sb, AudioSource source)
+        {
+            sb.Append(" [clip ").Append(source.clip ? source.clip.name : "none")
+              .Append(source.isPlaying ? ", playing" : ", stopped").Append(source.mute ? ", muted]" : "]");
+            int shown;
+            if (!oneShotsShown.TryGetValue(source, out shown) || shown > source.oneShots.Count) shown = 0;
+            if (source.oneShots.Count > shown)
+            {
+                sb.Append(" one-shots: ").Append(string.Join(", ", source.oneShots.Skip(shown).Select(c => c ? c.name : "none")));
+            }
+            oneShotsShown[source] = source.oneShots.Count;
+        }
+
+        static readonly FieldInfo HintSequence = typeof(Item).GetField("hintSequence", BindingFlags.NonPublic | BindingFlags.Instance);
         static readonly string TypeLetters = "BRPYGO*EIIKKKK";
         static readonly string SpecialMarks = " -|wxsc ";
 
         /// <summary>
-        /// One line a row, top row first, each cell three characters: the piece (B R P Y G O
-        /// fruit, * bomb, E bee, I ice cream, K biscuit, . none), its special (- | striped, w
-        /// wrapped, x crosswise, s squared, c coloured bomb) and its tile (l lock, f frosting, i
-        /// ice); a cell that is not on the board is blank.
+        /// One line a row, top row first, each cell four characters: ~ when the piece wiggles for
+        /// the hint, the piece (B R P Y G O fruit, * bomb, E bee, I ice cream, K biscuit, .
+        /// none), its special (- | striped, w wrapped, x crosswise, s squared, c coloured bomb)
+        /// and its tile (l lock, f frosting, i ice); a cell that is not on the board is blank.
         /// </summary>
         static void ShowBoard(StringBuilder sb, Board board)
         {
             sb.Append("board ").Append(board.rows).Append('x').Append(board.cols)
               .Append(board.isLock() ? ", input locked" : ", input open").Append('\n');
             sb.Append("   ");
-            for (int c = 0; c < board.cols; c++) sb.Append(' ').Append(c).Append(' ');
+            for (int c = 0; c < board.cols; c++) sb.Append(' ').Append(c).Append("  ");
             sb.Append('\n');
             for (int r = board.rows - 1; r >= 0; r--)
             {
@@ -258,10 +286,12 @@ namespace EnginePlayer
                     Tile tile = board.tiles[r, c];
                     if (tile == null || tile.isNone())
                     {
-                        sb.Append("   ");
+                        sb.Append("    ");
                         continue;
                     }
                     Item item = board.items[r, c];
+                    Sequence hint = item != null ? (Sequence)HintSequence.GetValue(item) : null;
+                    sb.Append(hint != null && hint.IsPlaying() ? '~' : ' ');
                     int type = item != null ? (int)item.type : -1;
                     sb.Append(type >= 0 && type < TypeLetters.Length ? TypeLetters[type] : '.');
                     sb.Append(item != null ? SpecialMarks[(int)item.getSpecial()] : ' ');
