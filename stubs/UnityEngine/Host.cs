@@ -138,7 +138,7 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
-        internal static readonly List<(Object obj, double at)> pendingDestroy = new List<(Object, double)>();
+        internal static readonly List<Object> pendingDestroy = new List<Object>();
         internal static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         internal static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
         internal static readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
@@ -356,11 +356,11 @@ namespace UnityEngine
         internal static void CancelInvoke(MonoBehaviour mb) => invokes.RemoveAll(e => e.mb == mb);
 
         // ---------- destroy ----------
-        internal static void Destroy(Object obj, float t)
+        internal static void Destroy(Object obj)
         {
             if (ReferenceEquals(obj, null) || obj.destroyed) return;
             if (obj is Transform) { Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead."); return; }
-            pendingDestroy.Add((obj, time + t));
+            pendingDestroy.Add(obj);
         }
 
         internal static void DestroyNow(Object obj)
@@ -575,8 +575,9 @@ namespace UnityEngine
                 if (!c.done && c.waitKind == 3 && c.yieldFrame <= frame) Step(c);
             inEndOfFrame = false;
 
-            foreach (var d in pendingDestroy.ToArray())
-                if (time >= d.at - 1e-6) { pendingDestroy.Remove(d); if (!d.obj.destroyed) DestroyNow(d.obj); }
+            var due = pendingDestroy.ToArray();
+            pendingDestroy.RemoveRange(0, due.Length);
+            foreach (var obj in due) if (!obj.destroyed) DestroyNow(obj);
 
             foreach (var op in asyncOps.ToArray())
             {

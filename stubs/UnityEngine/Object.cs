@@ -32,7 +32,7 @@ namespace UnityEngine
         public override int GetHashCode() => instanceId;
         public override string ToString() => IsNull(this) ? "null" : name + " (" + GetType().FullName + ")";
 
-        public static void Destroy(Object obj) => World.Destroy(obj, 0f);
+        public static void Destroy(Object obj) => World.Destroy(obj);
         public static void DontDestroyOnLoad(Object target) => World.DontDestroyOnLoad(target);
 
         public static Object Instantiate(Object original) => World.Instantiate(original, null, false, null, null);
