@@ -36,9 +36,9 @@ public class FruitCustomer : MonoBehaviour
     public void goToQueue()
     {
 
-        // Hides avatar2 before showing avatar1 so both are never visible at once.
-        avatar2.SetActive(false);
-        avatar1.SetActive(true);
+        // Hides the walking avatar1 before showing the queue avatar2 so both are never visible at once.
+        avatar1.SetActive(false);
+        avatar2.SetActive(true);
 
     }
 

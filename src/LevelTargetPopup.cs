@@ -113,8 +113,8 @@ public class LevelTargetPopup : MonoBehaviour
 	void Update()
 	{
 		// Polled every frame, but the flag is cleared after the first run, so the profile is shown
-		// once per Show call.
-		if (mLoadFinish && Rainbow.Singleton<LoadManager>.Instance.Status == LoadStatus.Complete)
+		// once per Show call, and only with a login.
+		if (mLoadFinish && FacebookWrapper.IsLoggedIn() && Rainbow.Singleton<LoadManager>.Instance.Status == LoadStatus.Complete)
 		{
 			mLoadFinish = false;
 			ShowProfile();

@@ -5,7 +5,8 @@ using System.Collections;
 public class LoadingSceneManager : MonoBehaviour {
 
 	void Start () {
-		// Kept across the scene change so the coroutine can finish timing and log the load.
+		// Kept across the scene change so the coroutine can finish timing and log the load; it
+		// destroys itself then.
 		DontDestroyOnLoad(gameObject);
 		Rainbow.GameManager.Instance.ActiveSceneName = SceneManager.GetActiveScene().name;
 		StartCoroutine(LoadTargetScene());
@@ -37,6 +38,7 @@ public class LoadingSceneManager : MonoBehaviour {
 			dortatia.Singleton<dortatia.AnalyticsManager>.Instance.logSceneLoadingTime(targetScene, loadingTime);
 			yield return null;
 		}
+		Destroy(gameObject);
 	}
 
 }

@@ -50,6 +50,11 @@ public class MenuBarManager : MonoBehaviour
         Rainbow.Singleton<Rainbow.EventManager>.Instance.StartListening("EventLoadFacebookAppRequestCompleteUiUpdate", LoadFacebookAppRequestCompleteUiUpdate);
     }
 
+    private void OnDestroy()
+    {
+        Rainbow.Singleton<Rainbow.EventManager>.Instance.StopListening("EventLoadFacebookAppRequestCompleteUiUpdate", LoadFacebookAppRequestCompleteUiUpdate);
+    }
+
     private void Update()
     {
         // After a login finishes, the open panel is switched to its logged-in view once; logging

@@ -67,7 +67,8 @@ namespace Tests
             Assert.Equal(100, bolt.lineRenderer.positionCount);
             Assert.Equal(Vector3.zero, bolt.lineRenderer.GetPosition(0));
             Assert.Equal(new Vector3(3, 4, 0), bolt.lineRenderer.GetPosition(99));
-            Assert.Equal(143.13f, float.Parse(bolt.test.text, CultureInfo.InvariantCulture), 0.01f);
+            // The end's bearing from straight up, (3, 4) from the origin.
+            Assert.Equal(36.87f, float.Parse(bolt.test.text, CultureInfo.InvariantCulture), 0.01f);
             Wait(2);
             Assert.Equal(9, order.i);
             Assert.DoesNotContain("Warning: 9", Host.Log);
@@ -76,13 +77,13 @@ namespace Tests
 
             FruitCustomer customer = Add<FruitCustomer>("Customer");
             customer.avatar1 = new GameObject("Walking");
-            customer.avatar1.SetActive(false);
             customer.avatar2 = new GameObject("Waiting");
+            customer.avatar2.SetActive(false);
             customer.animator1 = customer.avatar1.AddComponent<Animator>();
             customer.goToQueue();
             customer.buttonClicked();
-            Assert.True(customer.avatar1.activeSelf);
-            Assert.False(customer.avatar2.activeSelf);
+            Assert.False(customer.avatar1.activeSelf);
+            Assert.True(customer.avatar2.activeSelf);
             Assert.Equal("anim1_waiting", customer.animator1.lastState);
 
             MainCharacter character = Add<MainCharacter>("Character");

@@ -55,6 +55,32 @@ namespace Tests
         }
 
         [Fact]
+        public void WinWithMoreStarsButALowerScoreKeepsTheBestOfEach()
+        {
+            Level(1, Shipped(1, 3, "[[1,0,3]]").Replace("\"ScoreStar1\": 500, \"ScoreStar2\": 2000, \"ScoreStar3\": 4000",
+                "\"ScoreStar1\": 10, \"ScoreStar2\": 20, \"ScoreStar3\": 30"));
+            Play(1, 1, ", \"level_1_star\": \"1\", \"level_1_score\": \"99999\"");
+            Do(Moves().First(m => m.Type == Item.Type.BLUE).ToString());
+            WaitFor("Game UI/Win Popup/Next");
+            Wait(1.5f);
+            Assert.Equal("3", Saved("level_1_star"));
+            Assert.Equal("99999", Saved("level_1_score"));
+        }
+
+        [Fact]
+        public void WinMessageGoesOnceShown_SoAPauseInTheBonusPausesTheBoard()
+        {
+            Level(1, Shipped(1, 10, "[[1,0,3]]"));
+            Play(1);
+            Do(Moves().First(m => m.Type == Item.Type.BLUE).ToString());
+            WaitFor("Game UI/Win Message Popup");
+            Wait(2.5f);
+            Assert.Null(Rainbow.GameManager.Instance.GetPopupObject(Rainbow.PopupObjectType.WinMessagePopup));
+            Do("click Game UI/Pause", "wait 0.1");
+            Assert.True((Board.state & Board.State.PAUSED) != 0);
+        }
+
+        [Fact]
         public void WinOnTheLastMoveBeatsOutOfMovesAndCloseGoesToTheMap()
         {
             Level(2, Shipped(2, 1, "[[1,1,3]]"));

@@ -50,6 +50,17 @@ namespace Tests
             return Regex.Replace(json, "\"Targets\": \"[^\"]*\"", "\"Targets\": \"" + targets + "\"");
         }
 
+        /// <summary>
+        /// A level of its own: width by height cells, the refill weights and targets, and its seven
+        /// layers (background, port, hidden, ice, tile, item, lock), each a row a line top row first.
+        /// </summary>
+        protected static string Custom(int width, int height, string weight, string targets, params string[] layers)
+        {
+            return "{\"width\": " + width + ", \"height\": " + height + ", \"properties\": {\"Moves\": 30, \"ScoreStar1\": 500, "
+                + "\"ScoreStar2\": 2000, \"ScoreStar3\": 4000, \"Randseed\": 7, \"Weight\": \"" + weight + "\", \"Targets\": \"" + targets
+                + "\"}, \"layers\": [" + string.Join(", ", layers.Select(l => "{\"data\": [" + l + "]}")) + "]}";
+        }
+
         /// <summary>Plays with level n replaced: the game reads a copy of the shipped resources.</summary>
         protected void Level(int n, string json)
         {

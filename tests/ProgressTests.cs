@@ -67,12 +67,13 @@ namespace Tests
         public void SignedInOnAFreshInstall_TheCloudCopyIsTaken()
         {
             Graph(session: true);
-            WriteCloud(Cloud);
+            // More coins than a 16-bit number holds.
+            WriteCloud(Cloud.Replace("\"coin\": 555", "\"coin\": 40000"));
             ToMapSignedIn();
-            Assert.Equal("555", Text("Canvas/Header Bar/Coins"));
+            Assert.Equal("40000", Text("Canvas/Header Bar/Coins"));
             Assert.True(Has(Levels + "4") && Has(Levels + "5 [disabled]"));
             Assert.True(Has(Levels + "2/Star2"));
-            Assert.Equal(555, ES2.Load<int>("data.txt?tag=coin"));
+            Assert.Equal(40000, ES2.Load<int>("data.txt?tag=coin"));
         }
 
         void DifferingCopies()

@@ -29,7 +29,9 @@ namespace Tests
         [Fact]
         public void MenuBar_AcceptsASentLife_AndAnswersAnAskWithALife()
         {
-            Graph(session: true, requests: @"[{""id"": ""1"", ""from"": ""1002"", ""to"": ""1001"", ""data"": ""SENDLIFE"", ""message"": ""life""},
+            // The first request's data names no request type (another client's).
+            Graph(session: true, requests: @"[{""id"": ""3"", ""from"": ""1002"", ""to"": ""1001"", ""data"": ""GIFT"", ""message"": ""gift""},
+                {""id"": ""1"", ""from"": ""1002"", ""to"": ""1001"", ""data"": ""SENDLIFE"", ""message"": ""life""},
                 {""id"": ""2"", ""from"": ""1003"", ""to"": ""1001"", ""data"": ""ASKFOR"", ""message"": ""ask""}]");
             Lives(5, 1000, 0);
             ToMapSignedIn();
@@ -45,12 +47,12 @@ namespace Tests
             Do("click " + rows + "Send Request Ui(Clone)/Get Life");
             Wait(0.5f);
             Assert.Equal("5", Text("Canvas/Header Bar/Lives"));
-            Assert.Equal(new[] { "1003>1001 ASKFOR: ask" }, Requests());
+            Assert.Equal(new[] { "1002>1001 GIFT: gift", "1003>1001 ASKFOR: ask" }, Requests());
             Assert.False(Has(rows + "Send Request Ui(Clone)"));
 
             Do("click " + rows + "Ask Request UI(Clone)/Send Life");
             Wait(0.5f);
-            Assert.Equal(new[] { "1001>1003 SENDLIFE: Ann has sent you a free life." }, Requests());
+            Assert.Equal(new[] { "1002>1001 GIFT: gift", "1001>1003 SENDLIFE: Ann has sent you a free life." }, Requests());
             Assert.True(Has(Bar + "Message Panel/No Requests/Invite"));
             Assert.False(Has(Bar + "Message Panel/Requests"));
         }

@@ -54,6 +54,9 @@ namespace Tests
             Wait(0.3f);
             Assert.StartsWith("scene: Main Scene\n", Show());
             Assert.True(Logged("Analytics.CustomEvent Main Scene {Time="));
+            // The loader, kept across the change to log the time, goes once it has.
+            Wait(0.2f);
+            Assert.False(Has("Loading Scene Manager"));
         }
 
         [Fact]

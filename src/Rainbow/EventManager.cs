@@ -27,6 +27,15 @@ namespace Rainbow
             thisEvent.AddListener(listener);
         }
 
+        public void StopListening(string eventName, UnityAction listener)
+        {
+            UnityEvent thisEvent;
+            if (mEvents.TryGetValue(eventName, out thisEvent))
+            {
+                thisEvent.RemoveListener(listener);
+            }
+        }
+
         public void TriggerEvent(string eventName)
         {
             UnityEvent thisEvent;

@@ -155,11 +155,12 @@ namespace Rainbow
                 {
                     Debug.LogWarning("[FACEBOOK] [GET PLAYER PICTURE]: No Texture returned");
                 }
-
-                // The fetch still starts when the URL is empty, and the profile-complete event
-                // fires before the picture arrives, so listeners cannot assume
-                // FacebookProfilePicture is set yet.
-                Singleton<GameManager>.Instance.StartCoroutine(FetchPlayerPicture(photoUrl));
+                else
+                {
+                    // The profile-complete event fires before the picture arrives, so listeners
+                    // cannot assume FacebookProfilePicture is set yet.
+                    Singleton<GameManager>.Instance.StartCoroutine(FetchPlayerPicture(photoUrl));
+                }
 
                 Singleton<EventManager>.Instance.TriggerEvent("EventLoadFacebookProfileComplete");
             });
@@ -172,6 +173,7 @@ namespace Rainbow
             yield return www;
 
             Singleton<GameManager>.Instance.FacebookProfilePicture = www.texture;
+            www.Dispose();
         }
 
         /// <summary>
@@ -289,6 +291,7 @@ namespace Rainbow
             yield return www;
 
             callback(www.texture, true);
+            www.Dispose();
         }
       
         /// <summary>
@@ -395,9 +398,14 @@ namespace Rainbow
                         Request request = new Request();
 
                         request.RequestId = dictionary["id"].ToString();
-                        // Throws when the data field is not a RequestType name, for example
-                        // requests sent by other clients, which aborts the rest of the loop.
-                        RequestType requestType = (RequestType)Enum.Parse(typeof(RequestType), dictionary["data"].ToString());
+                        // A request whose data is missing or is not a RequestType name, for
+                        // example one sent by another client, is skipped.
+                        object data;
+                        RequestType requestType;
+                        if (!dictionary.TryGetValue("data", out data) || data == null || !Enum.TryParse(data.ToString(), out requestType))
+                        {
+                            continue;
+                        }
                         request.Type = requestType;
 
                         Dictionary<string, object> fromDictionary = (Dictionary<string, object>)dictionary["from"];

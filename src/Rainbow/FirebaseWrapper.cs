@@ -29,15 +29,19 @@ namespace Rainbow
                 FirebaseAuth auth = FirebaseAuth.DefaultInstance;
                 Credential credential = FacebookAuthProvider.GetCredential(FacebookWrapper.ClientToken());
 
-                // Failure or cancellation is silent, with no event.
+                // Failure or cancellation is reported as a login error.
                 auth.SignInWithCredentialAsync(credential).ContinueWithOnMainThread(delegate (Task<FirebaseUser> task)
                 {
                     if (task.IsCanceled)
                     {
+                        UnityEngine.Debug.LogWarning("[FIREBASE] Sign in canceled");
+                        Singleton<EventManager>.Instance.TriggerEvent("EventFecebookLoginError");
                         return;
                     }
                     if (task.IsFaulted)
                     {
+                        UnityEngine.Debug.LogWarning("[FIREBASE] Sign in error " + task.Exception);
+                        Singleton<EventManager>.Instance.TriggerEvent("EventFecebookLoginError");
                         return;
                     }
 
@@ -83,7 +87,7 @@ namespace Rainbow
 
                 if (task.IsFaulted || task.IsCanceled)
                 {
-                    UnityEngine.Debug.LogWarning("[DATABASE] Upload data error " + task.Exception.ToString());
+                    UnityEngine.Debug.LogWarning("[DATABASE] Upload data error " + task.Exception);
                 }
             }
 
@@ -102,7 +106,7 @@ namespace Rainbow
 
                 if (task.IsFaulted || task.IsCanceled)
                 {
-                    UnityEngine.Debug.LogError("[DATABASE] Download error " + task.Exception.ToString());
+                    UnityEngine.Debug.LogError("[DATABASE] Download error " + task.Exception);
                 }
                 else
                 {
@@ -134,7 +138,7 @@ namespace Rainbow
 
             if (task.IsFaulted || task.IsCanceled)
             {
-                UnityEngine.Debug.LogWarning("[DATABASE][FRIEND] Download error " + task.Exception.ToString());
+                UnityEngine.Debug.LogWarning("[DATABASE][FRIEND] Download error " + task.Exception);
             }
             else
             {

@@ -477,19 +477,19 @@ namespace Rainbow
 
             if (mLevelStats.Count >= level)
             {
-                // Stars and score improve independently, but both saves write the passed star and
-                // score together.
+                // Stars and score improve independently, and both saves write the best star and
+                // score kept.
                 if (star > mLevelStats[level - 1].Star)
                 {
                     mLevelStats[level - 1].Star = star;
-                    PersistentData.SaveLevel(level, star, score);
+                    PersistentData.SaveLevel(level, mLevelStats[level - 1].Star, mLevelStats[level - 1].Score);
                     change = true;
                 }
 
                 if (score > mLevelStats[level - 1].Score)
                 {
                     mLevelStats[level - 1].Score = score;
-                    PersistentData.SaveLevel(level, star, score);
+                    PersistentData.SaveLevel(level, mLevelStats[level - 1].Star, mLevelStats[level - 1].Score);
                     change = true;
                 }
             }
@@ -604,13 +604,11 @@ namespace Rainbow
             // Open level is read first because it sets how many level entries are read below.
             mOpenLevel			                     = System.Convert.ToInt32(mSnapshot.Child(StringOpenLevel).Value);
 			mSessionId			                     = mSnapshot.Child(StringSessionId).Value.ToString();
-            // Read with ToInt16, so values must fit the 16-bit range, -32768 to 32767, or the
-            // conversion throws.
-            mCoin                                    = System.Convert.ToInt16(mSnapshot.Child(StringCoin).Value);
-            mSingleBooster		                     = System.Convert.ToInt16(mSnapshot.Child(StringSingleBooster).Value);
-            mHorizontalBooster	                     = System.Convert.ToInt16(mSnapshot.Child(StringHorizontalBooster).Value);
-			mVerticalBooster	                     = System.Convert.ToInt16(mSnapshot.Child(StringVerticalBooster).Value);
-			mShowAd			                         = System.Convert.ToInt16(mSnapshot.Child(StringShowAd).Value);
+            mCoin                                    = System.Convert.ToInt32(mSnapshot.Child(StringCoin).Value);
+            mSingleBooster		                     = System.Convert.ToInt32(mSnapshot.Child(StringSingleBooster).Value);
+            mHorizontalBooster	                     = System.Convert.ToInt32(mSnapshot.Child(StringHorizontalBooster).Value);
+			mVerticalBooster	                     = System.Convert.ToInt32(mSnapshot.Child(StringVerticalBooster).Value);
+			mShowAd			                         = System.Convert.ToInt32(mSnapshot.Child(StringShowAd).Value);
 
             mLevelStats.Clear();
             for (int i = 0; i < mOpenLevel; i++)

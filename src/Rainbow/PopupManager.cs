@@ -173,6 +173,8 @@ namespace Rainbow
             else if (Type == PopupType.WinMessagePopup)
             {
                 Background.gameObject.SetActive(false);
+                RemoveFromGameManager();
+                Despawn();
             }
             else if (Type == PopupType.TargetMessagePopup)
             {

@@ -189,8 +189,8 @@ namespace dortatia
 		override public int completeOrder ()
 		{
 		    StartCoroutine(doCompleteOrder (delayToCompleted));
-			// The extra 2500 ms covers the 0.15 s wait, the 2 s delay, the 1 s interval and the
-			// 0.2 s pause before the customer walks off. It does not include the walk itself.
+			// The extra 2500 ms covers the 0.15 s wait, the 2 s delay and part of the 1 s interval;
+			// the walk-off starts about 3350 ms after the pending flights.
 			return delayToCompleted + 2500;
 		}
 

@@ -399,7 +399,7 @@ namespace dortatia
 				barPercent = (1f * score - score1Star) / (score2Star - score1Star) * 0.3f + 0.30f;
 			}
 
-			if (score < score1Star)
+			if (score <= score1Star)
 			{
 				barPercent = (1f * score) / score1Star * 0.3f;
 			}
@@ -2185,7 +2185,7 @@ namespace dortatia
 
 				// Gives the 0.6 s belt tween time before the refill runs. This relies on
 				// maxCrushingTime having been reset to 0 by the previous fill.
-				maxCrushingTime += 350;
+				maxCrushingTime += 600;
 			}
 
 			StartCoroutine(fillItems2 ());

@@ -49,7 +49,7 @@ namespace dortatia
 		        {
 			        GameObject border = Instantiate(Resources.Load("Prefabs/Borders/" + borderName[i] + magicNumber)) as GameObject;
                     border.transform.SetParent(transform);
-                    border.transform.localPosition = new Vector2(pivotX[i] * Configuration.Instance.ITEM_HEIGHT, pivotY[i] * Configuration.Instance.ITEM_WIDTH);
+                    border.transform.localPosition = new Vector2(pivotX[i] * Configuration.Instance.ITEM_WIDTH, pivotY[i] * Configuration.Instance.ITEM_HEIGHT);
                 }
             }
 

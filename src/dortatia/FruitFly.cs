@@ -85,8 +85,8 @@ namespace dortatia
             int number = 3;
             // The path is split into 3 equal parts; the two middle points are pushed sideways.
             float diff = Vector2.Distance(p1, p2) / (number);
+            int sig = Random.Range(0, 2);
             for (int i = 1; i < number; ++i) {
-                int sig = Random.Range(0, 2);
                 // The offset is diff*i*sin(10 degrees); the random bit picks the side, and since i
                 // alternates, the two bends fall on opposite sides, giving an S curve.
                 path.Add(myTransform.TransformPoint(new Vector2(((i + sig) % 2 - 0.5f) * 2f * diff * i * Mathf.Sin(0.17453292f), diff * i)));

@@ -92,9 +92,10 @@ namespace dortatia {
                     if ( board.canMoveItem (i, j + 1) ) {
                         weight = calcWeightOfMove (new Board.Vector2Board (i, j), new Board.Vector2Board (i, j + 1));
                         // Reservoir-style tie break: the n-th equal pair replaces the stored one
-                        // with chance about 1/n, so equal moves are picked at random. count is
-                        // shared by all ties and never reset when a higher weight is found.
+                        // with chance about 1/n, so equal moves are picked at random. count starts
+                        // again when a higher weight is found.
                         if ( weight > maxCount || (weight == maxCount && UnityEngine.Random.Range (0, ++count) == 0) ) {
+                            if ( weight > maxCount ) count = 1;
                             maxCount = weight;
                             hint1 = new Board.Vector2Board (i, j);
                             hint2 = new Board.Vector2Board (i, j + 1);
@@ -104,6 +105,7 @@ namespace dortatia {
                     if ( board.canMoveItem (i + 1, j) ) {
                         weight = calcWeightOfMove (new Board.Vector2Board (i, j), new Board.Vector2Board (i + 1, j));
                         if ( weight > maxCount || (weight == maxCount && UnityEngine.Random.Range (0, ++count) == 0) ) {
+                            if ( weight > maxCount ) count = 1;
                             maxCount = weight;
                             hint1 = new Board.Vector2Board (i, j);
                             hint2 = new Board.Vector2Board (i + 1, j);

@@ -365,9 +365,7 @@ namespace dortatia
                 }
 
                 moveSequence.Append(myTransform.DOLocalMove(paths[i].position, num3));
-                // The result only adds the last per-cell time of each segment, so it can be
-                // shorter than the time the sequence actually plays.
-                result += num;
+                result += num3;
                 num = accelerateTime(num);
                 vector = paths[i].position;
                 num4++;

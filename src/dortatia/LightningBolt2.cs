@@ -78,7 +78,8 @@ namespace dortatia {
             lineRenderer.SetPosition(zigs - 1, endPoint);
 
             
-            // Shows the angle at the origin between the two end directions.
+            // The start stays at the origin, so its direction is zero and this shows the end
+            // point's bearing from straight up.
             this.test.SetText(getAngle(startPoint.normalized, endPoint.normalized, Vector2.zero).ToString());
 
         }
@@ -88,8 +89,8 @@ namespace dortatia {
         }
 
         private float getAngle(Vector2 p1, Vector2 p2, Vector2 p3) {
-            // Angle at p3 built from the two bearings measured from p3.
-            return 180 - getAngle(p3, p1) - getAngle(p3, p2);
+            // Angle at p3: the difference of the two bearings measured from p3.
+            return getAngle(p3, p2) - getAngle(p3, p1);
         }
 
         private void randomPoint (int i) {

@@ -380,7 +380,8 @@ namespace dortatia
 
         /// <summary>
         /// Applies the current sound and music settings to both sources. Music is started only when
-        /// a clip is set, and when music is turned off it is paused and muted.
+        /// a clip is set and is not already playing, and when music is turned off it is paused and
+        /// muted.
         /// </summary>
         public void refresh()
         {
@@ -396,7 +397,7 @@ namespace dortatia
             if (Rainbow.GameManager.Instance.MusicOn)
             {
                 musicSound.mute = false;
-                if (musicSound.clip != null)
+                if (musicSound.clip != null && !musicSound.isPlaying)
                 {
                     musicSound.Play();
                 }

@@ -49,9 +49,10 @@ namespace dortatia
 			// change type
 			particleSystem.Stop();
 			var tex = particleSystem.textureSheetAnimation;
-			// The texture sheet cycle count is picked from the item type, so the particle shows
+			// The texture sheet frame is picked from the item type and held, so the particle shows
 			// that type's frame.
-			tex.cycleCount = 1 + (int) type;
+			tex.frameOverTime = 0;
+			tex.startFrame = (int) type;
 			particleSystem.Play();
 
 			// find middle point

@@ -284,8 +284,9 @@ namespace dortatia
 		private void combineSquareSquare(int r, int c)
 		{
 			// getNeedCrush is called three times, once per rocket, and the rockets set off at 0,
-			// 150 and 300 ms to match their sounds.
+			// 150 and 300 ms to match their sounds. Once no target cell is left, no more rockets fire.
 			Board.Vector2Board p = board.getNeedCrush();
+			if (p == Board.Vector2Board.outSide) return;
 			StartCoroutine(EffectManager.Instance.showRocket(
 				0,
 				Board.transformBoardWorld(r, c),
@@ -296,6 +297,7 @@ namespace dortatia
 			Singleton<SoundManager>.Instance.playSquareIdle(0);
 			
 			Board.Vector2Board p2 = board.getNeedCrush();
+			if (p2 == Board.Vector2Board.outSide) return;
 			StartCoroutine(EffectManager.Instance.showRocket(
 				150,
 				Board.transformBoardWorld(r, c),
@@ -306,6 +308,7 @@ namespace dortatia
 			Singleton<SoundManager>.Instance.playSquareIdle(0.15f);
 			
 			Board.Vector2Board p3 = board.getNeedCrush();
+			if (p3 == Board.Vector2Board.outSide) return;
 			StartCoroutine(EffectManager.Instance.showRocket(
 				300,
 				Board.transformBoardWorld(r, c),

@@ -67,7 +67,7 @@ namespace UnityEngine
     }
 
     // Downloads are not made: the request is done one frame after it was created and its texture is blank.
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         readonly int frame;
         Texture2D tex;
@@ -75,5 +75,6 @@ namespace UnityEngine
         public bool isDone => World.frame > frame;
         public Texture2D texture => tex ?? (tex = new Texture2D(2, 2));
         public override bool keepWaiting => !isDone;
+        public void Dispose() { }
     }
 }

@@ -157,7 +157,8 @@ namespace UnityEngine
         public bool isPlaying { get; private set; }
         public int playCount { get; private set; }
         internal MinMaxGradient startColorValue = new MinMaxGradient(Color.white);
-        internal int cycleCountValue = 1;
+        // As in the engine, the sheet animates over each particle's life: frame over time runs 0 to 1.
+        internal MinMaxCurve startFrameValue, frameOverTimeValue = new MinMaxCurve(1f, new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));
 
         public void Play() { isPlaying = true; playCount++; }
         public void Stop() { isPlaying = false; }
@@ -175,7 +176,18 @@ namespace UnityEngine
         {
             readonly ParticleSystem ps;
             internal TextureSheetAnimationModule(ParticleSystem ps) { this.ps = ps; }
-            public int cycleCount { get { return ps.cycleCountValue; } set { ps.cycleCountValue = value; } }
+            public MinMaxCurve startFrame { get { return ps.startFrameValue; } set { ps.startFrameValue = value; } }
+            public MinMaxCurve frameOverTime { get { return ps.frameOverTimeValue; } set { ps.frameOverTimeValue = value; } }
+        }
+
+        public struct MinMaxCurve
+        {
+            public float constant;
+            /// <summary>Null for a constant.</summary>
+            public AnimationCurve curve;
+            public MinMaxCurve(float constant) { this.constant = constant; curve = null; }
+            public MinMaxCurve(float multiplier, AnimationCurve curve) { constant = multiplier; this.curve = curve; }
+            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
         public struct MinMaxGradient
