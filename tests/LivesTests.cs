@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Job 15, lives: spent, won back over time, unlimited, bought and asked for.</summary>
+    /// <summary>Lives: spent, won back over time, unlimited, bought and asked for.</summary>
     public class LivesTests : AppTest
     {
         const string Header = "Canvas/Header Bar/";

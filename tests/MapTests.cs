@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 3 and 4: the map's level buttons and starting a level from them.</summary>
+    /// <summary>The map's level buttons and starting a level from them.</summary>
     public class MapTests : AppTest
     {
         const string Levels = "Canvas/Map/Content/Levels/Level ";

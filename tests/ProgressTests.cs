@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 20 and 21: progress kept on the device and in the cloud.</summary>
+    /// <summary>Progress kept on the device and in the cloud.</summary>
     public class ProgressTests : AppTest
     {
         const string Levels = "Canvas/Map/Content/Levels/Level ";

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 17, 22, 23 and 24: rating, analytics, interstitial ads, sound and music.</summary>
+    /// <summary>Rating, analytics, interstitial ads, sound and music.</summary>
     public class ServicesTests : AppTest
     {
         const string Settings = "Canvas/Menu Bar/Setting Panel/";

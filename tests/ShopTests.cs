@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Job 16: buying coin packs from the map's shop.</summary>
+    /// <summary>Buying coin packs from the map's shop.</summary>
     public class ShopTests : AppTest
     {
         const string Header = "Canvas/Header Bar/";

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 18 and 19: the menu bar and the friends' scores.</summary>
+    /// <summary>The menu bar and the friends' scores.</summary>
     public class SocialTests : AppTest
     {
         const string Bar = "Canvas/Menu Bar/";

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 1 and 2: the start-up scenes and the main menu.</summary>
+    /// <summary>The start-up scenes and the main menu.</summary>
     public class StartupTests : AppTest
     {
         /// <summary>Frame by frame until the scene is reached: the text shown at path on each frame.</summary>
