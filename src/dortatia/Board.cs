@@ -241,7 +241,7 @@ namespace dortatia
 
 			// No finger is being tracked yet. A touch either uses the active booster on that cell
 			// or starts following a swipe.
-			if (fingerId == -1 && (touchPhase == TouchPhase.Began || touchPhase == TouchPhase.Moved))
+			if (fingerId == UNKNOW_TOUCH_ID && (touchPhase == TouchPhase.Began || touchPhase == TouchPhase.Moved))
 			{
 				Vector2 touchPos = mainCamera.ScreenToWorldPoint(touchPoint);
 				Vector2Board p = transformBoardSpace (myTransform.InverseTransformPoint(touchPos));
