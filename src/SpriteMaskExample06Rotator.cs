@@ -10,14 +10,14 @@ public class SpriteMaskExample06Rotator : MonoBehaviour
 	/// </summary>
 	private void Update ()
 	{
-		float num = Time.deltaTime * 10f;
+		float angle = Time.deltaTime * 10f;
 		for (int i = 0; i < this.clockwise.Length; i++)
 		{
-			this.clockwise[i].Rotate(0f, 0f, num);
+			this.clockwise[i].Rotate(0f, 0f, angle);
 		}
 		for (int j = 0; j < this.counterclockwise.Length; j++)
 		{
-			this.counterclockwise[j].Rotate(0f, 0f, -num);
+			this.counterclockwise[j].Rotate(0f, 0f, -angle);
 		}
 	}
 }

@@ -23,9 +23,9 @@ public class SpriteMaskExample06Translator : MonoBehaviour
 	{
 		// The offset swings between minus and plus (max - min). With min (0,0) and max (2,1) it
 		// spans base ± (2,1).
-		float num = Mathf.Sin(Time.time);
-		Vector2 b = this.deltaPosition;
-		b.Scale(new Vector2(num, num));
-		this.target.localPosition = this.basePosition + b;
+		float swing = Mathf.Sin(Time.time);
+		Vector2 offset = this.deltaPosition;
+		offset.Scale(new Vector2(swing, swing));
+		this.target.localPosition = this.basePosition + offset;
 	}
 }
