@@ -1225,7 +1225,7 @@ namespace dortatia
 			{
 				for (int i = 0; i < rows;)
 				{
-					int col 	= INFINITE_TIME;
+					int specialRow 	= INFINITE_TIME;
 					// Horizontal 3-runs carry a MAX_MATCHES offset. It is stripped here so a cell
 					// holding that tag reads as a count of 3, which makes no special.
 					int count   = matches[i, j];
@@ -1239,13 +1239,13 @@ namespace dortatia
 					{
 						// Example: a run starting at i=2 with count 6 puts the colored bomb at row
 						// 5.
-						col 					= i + count / 2;
-						items[col, j].setSpecial (Item.Special.COLORED_BOMB, INFINITE_TIME);
+						specialRow 					= i + count / 2;
+						items[specialRow, j].setSpecial (Item.Special.COLORED_BOMB, INFINITE_TIME);
 					}
                     else if (count == 5)
 					{
-						col = i + count / 2;
-						items[col, j].setSpecial (Item.Special.BOMB, INFINITE_TIME);
+						specialRow = i + count / 2;
+						items[specialRow, j].setSpecial (Item.Special.BOMB, INFINITE_TIME);
 					}
 					else if (count == 4)
 					{
@@ -1253,19 +1253,19 @@ namespace dortatia
 						// on the second cell from the bottom.
 						if (isTouchBoard(i + 2, j))
 						{
-							col = i + 2;
+							specialRow = i + 2;
 						}
 						else
 						{
-							col = i + 1;
+							specialRow = i + 1;
 						}
-						items[col, j].setSpecial (Item.Special.STRIPED_H, INFINITE_TIME);
+						items[specialRow, j].setSpecial (Item.Special.STRIPED_H, INFINITE_TIME);
 					}
 
-					if (col >= 0)
+					if (specialRow >= 0)
 					{
-						markMatchedVert(i + count - 1, j, new Vector2Board(col, j));
-						// Skips the rest of a run once it is handled. When col < 0 the loop moves
+						markMatchedVert(i + count - 1, j, new Vector2Board(specialRow, j));
+						// Skips the rest of a run once it is handled. When specialRow < 0 the loop moves
 						// one row at a time, so the other cells of a run are read again.
 						i += count;
 					}
