@@ -31,10 +31,10 @@ public class PlaySceneManager : MonoBehaviour
         GameObject gameUI = Rainbow.Utility.FindGameUI();
         if (gameUI)
         {
-            Transform transition = DarkTonic.PoolBoss.PoolBoss.Spawn("Setting Popup", Vector3.zero, Quaternion.identity, gameUI.transform);
-            ((RectTransform)transition.GetComponent<RectTransform>()).localScale = Vector3.one;
-            ((RectTransform)transition.GetComponent<RectTransform>()).localPosition = Vector3.zero;
-            transition.GetComponent<SettingPopup>().Show();
+            Transform settingPopup = DarkTonic.PoolBoss.PoolBoss.Spawn("Setting Popup", Vector3.zero, Quaternion.identity, gameUI.transform);
+            settingPopup.GetComponent<RectTransform>().localScale = Vector3.one;
+            settingPopup.GetComponent<RectTransform>().localPosition = Vector3.zero;
+            settingPopup.GetComponent<SettingPopup>().Show();
         }
     }
 }

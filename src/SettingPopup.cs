@@ -95,10 +95,10 @@ public class SettingPopup : MonoBehaviour
         GameObject gameUI = Utility.FindGameUI();
         if (gameUI)
         {
-            Transform transition = DarkTonic.PoolBoss.PoolBoss.Spawn("Rate Popup", Vector3.zero, Quaternion.identity, gameUI.transform);
-            ((RectTransform)transition.GetComponent<RectTransform>()).localScale = Vector3.one;
-            ((RectTransform)transition.GetComponent<RectTransform>()).localPosition = Vector3.zero;
-            transition.GetComponent<RatePopup>().Show();
+            Transform ratePopup = DarkTonic.PoolBoss.PoolBoss.Spawn("Rate Popup", Vector3.zero, Quaternion.identity, gameUI.transform);
+            ratePopup.GetComponent<RectTransform>().localScale = Vector3.one;
+            ratePopup.GetComponent<RectTransform>().localPosition = Vector3.zero;
+            ratePopup.GetComponent<RatePopup>().Show();
         }
     }
 
@@ -132,10 +132,10 @@ public class SettingPopup : MonoBehaviour
             GameObject gameUI = Utility.FindGameUI();
             if (gameUI)
             {
-                Transform transition = DarkTonic.PoolBoss.PoolBoss.Spawn("Ask For Life Popup", Vector3.zero, Quaternion.identity, gameUI.transform);
-                ((RectTransform)transition.GetComponent<RectTransform>()).localScale = Vector3.one;
-                ((RectTransform)transition.GetComponent<RectTransform>()).localPosition = Vector3.zero;
-                transition.GetComponent<AskForLifePopup>().Show();
+                Transform askForLifePopup = DarkTonic.PoolBoss.PoolBoss.Spawn("Ask For Life Popup", Vector3.zero, Quaternion.identity, gameUI.transform);
+                askForLifePopup.GetComponent<RectTransform>().localScale = Vector3.one;
+                askForLifePopup.GetComponent<RectTransform>().localPosition = Vector3.zero;
+                askForLifePopup.GetComponent<AskForLifePopup>().Show();
             }
         }
     }
