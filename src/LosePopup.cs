@@ -136,10 +136,10 @@ public class LosePopup : MonoBehaviour
             GameObject gameUi = Rainbow.Utility.FindGameUI();
             if (gameUi)
             {
-                Transform popaskforlifeget = DarkTonic.PoolBoss.PoolBoss.Spawn("Ask For Life Popup", Vector3.zero, Quaternion.identity, gameUi.transform);
-                popaskforlifeget.GetComponent<RectTransform>().localScale = Vector3.one;
-                popaskforlifeget.GetComponent<RectTransform>().localPosition = Vector3.zero;
-                popaskforlifeget.GetComponent<AskForLifePopup>().Show();
+                Transform askForLifePopup = DarkTonic.PoolBoss.PoolBoss.Spawn("Ask For Life Popup", Vector3.zero, Quaternion.identity, gameUi.transform);
+                askForLifePopup.GetComponent<RectTransform>().localScale = Vector3.one;
+                askForLifePopup.GetComponent<RectTransform>().localPosition = Vector3.zero;
+                askForLifePopup.GetComponent<AskForLifePopup>().Show();
             }
         }
     }

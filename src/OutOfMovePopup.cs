@@ -40,10 +40,10 @@ public class OutOfMovePopup : MonoBehaviour
             GameObject gameUi = Utility.FindGameUI();
             if (gameUi)
             {
-                Transform popUpUsedPowerUp = DarkTonic.PoolBoss.PoolBoss.Spawn("Shop Popup", Vector3.zero, Quaternion.identity, gameUi.transform);
-                popUpUsedPowerUp.GetComponent<RectTransform>().localScale = Vector3.one;
-                popUpUsedPowerUp.GetComponent<RectTransform>().localPosition = Vector3.zero;
-                popUpUsedPowerUp.GetComponent<ShopPopup>().Show();
+                Transform shopPopup = DarkTonic.PoolBoss.PoolBoss.Spawn("Shop Popup", Vector3.zero, Quaternion.identity, gameUi.transform);
+                shopPopup.GetComponent<RectTransform>().localScale = Vector3.one;
+                shopPopup.GetComponent<RectTransform>().localPosition = Vector3.zero;
+                shopPopup.GetComponent<ShopPopup>().Show();
             }
         }
     }
