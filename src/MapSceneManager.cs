@@ -126,13 +126,13 @@ public class MapSceneManager : MonoBehaviour
     void ScrollToTarget()
     {
         // Screen height in units of a 1080 wide reference, e.g. 1920x1080 portrait gives 1920.
-        float screenHeight = ((float)Screen.height / (float)Screen.width) * 1080;
+        float screenHeight = ((float)Screen.height / Screen.width) * 1080;
         // The child index is OpenLevel + 1, so Levels must hold at least OpenLevel + 2 children.
         Vector3 itemPosition = Levels.transform.GetChild(Singleton<GameManager>.Instance.OpenLevel + 1).GetComponent<RectTransform>().localPosition;
         // No scroll while the target lies inside the upper half; otherwise, e.g. height 1920 and
         // item y 1500, content goes to 960 - 1500 - 100 = -640.
-        float heihjt = screenHeight / 2 - itemPosition.y > 0 ? 0 : screenHeight / 2 - itemPosition.y - 100;
-        Content.GetComponent<RectTransform>().localPosition = new Vector3(0, heihjt, 0);
+        float contentY = screenHeight / 2 - itemPosition.y > 0 ? 0 : screenHeight / 2 - itemPosition.y - 100;
+        Content.GetComponent<RectTransform>().localPosition = new Vector3(0, contentY, 0);
     }
 
     void ShowRateAutoPopup()
