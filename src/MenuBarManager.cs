@@ -251,7 +251,7 @@ public class MenuBarManager : MonoBehaviour
 
     void FacebookRequestScrollViewUiHandle()
     {
-        int nuberOfActiveUi = 0;
+        int addedRows = 0;
 
         // Clear all requests
         foreach (Transform child in FacebookRequestContent.transform)
@@ -279,8 +279,8 @@ public class MenuBarManager : MonoBehaviour
                 requestUi.transform.SetParent(FacebookRequestContent.transform, false);
                 // Each row is moved down one row height per row already added, e.g. the third row
                 // goes 400 down.
-                requestUi.transform.localPosition = requestUi.transform.localPosition - new Vector3(0, nuberOfActiveUi * requestUiheight, 0);
-                nuberOfActiveUi++;
+                requestUi.transform.localPosition = requestUi.transform.localPosition - new Vector3(0, addedRows * requestUiheight, 0);
+                addedRows++;
             }
         }
 
