@@ -72,8 +72,8 @@ public class LevelUiManager : MonoBehaviour {
 
 	private void HandleStar() {
 		Star = Rainbow.GameManager.Instance.GetLevelStar(Level);
-		foreach (RawImage i in StarImages) {
-			i.gameObject.SetActive(false);
+		foreach (RawImage starImage in StarImages) {
+			starImage.gameObject.SetActive(false);
 		}
 		// Only one star image is shown, the one at index Star - 1; values outside 1 to 3 show
 		// none.
