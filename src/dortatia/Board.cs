@@ -2223,10 +2223,10 @@ namespace dortatia
 			GameObject gameUI = Utility.FindGameUI();
 			if (gameUI)
 			{
-				Transform obj = PoolBoss.Spawn("Out Of Move Popup", Vector3.zero, Quaternion.identity, gameUI.transform);
-				obj.GetComponent<RectTransform>().localScale = Vector3.one;
-				obj.GetComponent<RectTransform>().localPosition = Vector3.zero;
-				obj.GetComponent<OutOfMovePopup>().Show();
+				Transform popup = PoolBoss.Spawn("Out Of Move Popup", Vector3.zero, Quaternion.identity, gameUI.transform);
+				popup.GetComponent<RectTransform>().localScale = Vector3.one;
+				popup.GetComponent<RectTransform>().localPosition = Vector3.zero;
+				popup.GetComponent<OutOfMovePopup>().Show();
 			}
 		}
 
@@ -2235,10 +2235,10 @@ namespace dortatia
 			GameObject gameUI = Utility.FindGameUI();
 			if (gameUI)
 			{
-				Transform obj = PoolBoss.Spawn("Target Message Popup", Vector3.zero, Quaternion.identity, gameUI.transform);
-				obj.GetComponent<RectTransform>().localScale = Vector3.one;
-				obj.GetComponent<RectTransform>().localPosition = Vector3.zero;
-				obj.GetComponent<TargetMessagePopup>().Show();
+				Transform popup = PoolBoss.Spawn("Target Message Popup", Vector3.zero, Quaternion.identity, gameUI.transform);
+				popup.GetComponent<RectTransform>().localScale = Vector3.one;
+				popup.GetComponent<RectTransform>().localPosition = Vector3.zero;
+				popup.GetComponent<TargetMessagePopup>().Show();
 			}
 		}
 
@@ -2247,10 +2247,10 @@ namespace dortatia
 			GameObject gameUI = Utility.FindGameUI();
 			if (gameUI)
 			{
-				Transform obj = PoolBoss.Spawn("Win Message Popup", Vector3.zero, Quaternion.identity, gameUI.transform);
-				obj.GetComponent<RectTransform>().localScale = Vector3.one;
-				obj.GetComponent<RectTransform>().localPosition = Vector3.zero;
-				obj.GetComponent<WinMessagePopup>().Show();
+				Transform popup = PoolBoss.Spawn("Win Message Popup", Vector3.zero, Quaternion.identity, gameUI.transform);
+				popup.GetComponent<RectTransform>().localScale = Vector3.one;
+				popup.GetComponent<RectTransform>().localPosition = Vector3.zero;
+				popup.GetComponent<WinMessagePopup>().Show();
 			}
 		}
 
@@ -2265,10 +2265,10 @@ namespace dortatia
 			GameObject gameUI = Utility.FindGameUI();
 			if (gameUI)
 			{
-				Transform obj = PoolBoss.Spawn("Win Popup", Vector3.zero, Quaternion.identity, gameUI.transform);
-				obj.GetComponent<RectTransform>().localScale = Vector3.one;
-				obj.GetComponent<RectTransform>().localPosition = Vector3.zero;
-				obj.GetComponent<WinPopup>().Show();
+				Transform popup = PoolBoss.Spawn("Win Popup", Vector3.zero, Quaternion.identity, gameUI.transform);
+				popup.GetComponent<RectTransform>().localScale = Vector3.one;
+				popup.GetComponent<RectTransform>().localPosition = Vector3.zero;
+				popup.GetComponent<WinPopup>().Show();
 			}
 		}
 
@@ -2277,10 +2277,10 @@ namespace dortatia
 			GameObject gameUI = Utility.FindGameUI();
 			if (gameUI)
 			{
-				Transform obj = PoolBoss.Spawn("No Matches Popup", Vector3.zero, Quaternion.identity, gameUI.transform);
-				obj.GetComponent<RectTransform>().localScale = Vector3.one;
-				obj.GetComponent<RectTransform>().localPosition = Vector3.zero;
-				obj.GetComponent<NoMatchesPopup>().Show();
+				Transform popup = PoolBoss.Spawn("No Matches Popup", Vector3.zero, Quaternion.identity, gameUI.transform);
+				popup.GetComponent<RectTransform>().localScale = Vector3.one;
+				popup.GetComponent<RectTransform>().localPosition = Vector3.zero;
+				popup.GetComponent<NoMatchesPopup>().Show();
 			}
 		}
 
