@@ -181,15 +181,15 @@ namespace dortatia
 			} else {
 				avatar1.Play (characterName+"_anim_eating");
 			}
-			avatar1.SetFloat ("health", (float)count / (float)targetCounter);
+			avatar1.SetFloat ("health", (float)count / targetCounter);
             if (DOTween.IsTweening(health))
             {
                 // Any running health tween is stopped first, so tweens from quick successive hits
                 // do not compete.
                 DOTween.Kill(health);
             }
-			health.DOValue ((float)count / (float)targetCounter, 0.25f);
-			healthText.SetText ("" + Mathf.Floor (((float)count / (float)targetCounter) * 100) + "%");
+			health.DOValue ((float)count / targetCounter, 0.25f);
+			healthText.SetText ("" + Mathf.Floor (((float)count / targetCounter) * 100) + "%");
 			TargetManager.Instance.updateOrderingCounter (-1);
 			yield return null;
 		}
