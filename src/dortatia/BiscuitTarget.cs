@@ -94,7 +94,7 @@ namespace dortatia
 		{
 			// Orders are accepted only after the walk-in has finished, only for biscuit types
 			// between BISCUIT1 and BISCUIT4 in enum order, and only while uncounted orders remain.
-			return ready && (int)Item.Type.BISCUIT1 <= (int)item.type && (int)item.type <= (int)Item.Type.BISCUIT4 && count > 0;
+			return ready && Item.Type.BISCUIT1 <= item.type && item.type <= Item.Type.BISCUIT4 && count > 0;
 		}
 
 		override public void sleep ()
@@ -129,10 +129,10 @@ namespace dortatia
 			// count is decremented right away so isOrdering rejects extra items while earlier ones
 			// are still flying. The counter on screen updates only when each item lands.
 			--count;
-			StartCoroutine(EffectManager.Instance.showItemFly (delay, (Vector2)item.transform.position, (Vector2)cupTransform.position + new Vector2(0f, 0.5f), item.type));
+			StartCoroutine(EffectManager.Instance.showItemFly (delay, item.transform.position, (Vector2)cupTransform.position + new Vector2(0f, 0.5f), item.type));
 			// delay becomes the moment this item lands, in milliseconds. delayToCompleted keeps
 			// the latest landing time so completion waits for every item in flight.
-			delay += (int)(ItemFly.getEstimateTime ((Vector2)item.transform.position, (Vector2)cupTransform.position + new Vector2(0f, 0.5f)) * 1000f);
+			delay += (int)(ItemFly.getEstimateTime (item.transform.position, (Vector2)cupTransform.position + new Vector2(0f, 0.5f)) * 1000f);
 			if (delayToCompleted < delay) {
 				delayToCompleted = delay;
 			}
@@ -159,7 +159,7 @@ namespace dortatia
 			// The fruit fills linearly from 0.5 to 1.0. Example: with a target of 4 and 1
 			// remaining, the scale is 3/4 * 0.5 + 0.5 = 0.875. A targetCounter of 0 would divide
 			// by zero.
-			fruitLevel.DOScale (((float)(targetCounter - currentCounter)/(float)targetCounter) * 0.5f + 0.5f, 0.15f);
+			fruitLevel.DOScale (((float)(targetCounter - currentCounter)/targetCounter) * 0.5f + 0.5f, 0.15f);
 			if (currentCounter > 0 && status == Status.SLEEPING) {
 				avatar2.Play (characterName + "_anim2_waiting");
                 status = Status.WAITING;
