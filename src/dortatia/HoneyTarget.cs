@@ -144,14 +144,14 @@ namespace dortatia {
             TargetManager.Instance.updateOrderingCounter(1);
 
             StartCoroutine(EffectManager.Instance.showFruitFly(0, position, cupTransform.position + new Vector3(0, 0.5f, 0), Item.Type.BEE));
-            int _delay = (int) (FruitFly.getEstimateTime(position, cupTransform.position + new Vector3(0, 0.5f, 0)) * 1000);
-            if ( delayToCompleted < _delay ) {
-                delayToCompleted = _delay;
+            int delay = (int) (FruitFly.getEstimateTime(position, cupTransform.position + new Vector3(0, 0.5f, 0)) * 1000);
+            if ( delayToCompleted < delay ) {
+                delayToCompleted = delay;
             }
 
-            StartCoroutine(updateCount(_delay));
+            StartCoroutine(updateCount(delay));
 
-            return _delay;
+            return delay;
         }
 
         private IEnumerator updateCount(int delay) {
