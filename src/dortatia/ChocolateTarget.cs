@@ -45,11 +45,11 @@ namespace dortatia
             avatar1.Play (characterName + "_anim_waiting");
 			status = Status.WAITING;
 
-			Vector2 end3 = new Vector2 (0, 5.75f);
-			transform.position = end3 + new Vector2(0,-3.5f);
+			Vector2 standPosition = new Vector2 (0, 5.75f);
+			transform.position = standPosition + new Vector2(0,-3.5f);
 			Sequence sequence = DOTween.Sequence ();
 			sequence.SetAutoKill (true);
-			sequence.Append (transform.DOMove (end3, 0.5f).SetEase (Ease.OutBack).SetDelay(1f));
+			sequence.Append (transform.DOMove (standPosition, 0.5f).SetEase (Ease.OutBack).SetDelay(1f));
 			sequence.AppendCallback (delegate () {
 			});
 			sequence.Append (basket.DOScale (Vector3.one, 0.2f).SetEase(Ease.OutBack));
