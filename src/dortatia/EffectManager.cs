@@ -80,7 +80,7 @@ namespace dortatia
                 yield return new WaitForSeconds(delay * 0.001f);
             }
 
-            Transform wrappedExplosion = PoolBoss.Spawn("Wrapped Explosion", position, Quaternion.identity, Board.Instance.transform);
+            PoolBoss.Spawn("Wrapped Explosion", position, Quaternion.identity, Board.Instance.transform);
             yield return null;
         }
 
@@ -179,7 +179,7 @@ namespace dortatia
         {
             // Fire-and-forget; nothing here despawns the fog, so the prefab must handle its own
             // end.
-            Transform backgroundFog = PoolBoss.Spawn("Background Fog", position, Quaternion.identity, Board.Instance.transform);
+            PoolBoss.Spawn("Background Fog", position, Quaternion.identity, Board.Instance.transform);
         }
 
         // Hiệu ứng trái cây bay vào ly
