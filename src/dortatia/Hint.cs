@@ -49,8 +49,6 @@ namespace dortatia {
         public void shuffle (bool buildingMap = false) {
             Board board = Board.Instance;
             Item[,] items = board.items;
-            int rows = board.rows;
-            int cols = board.cols;
 
             Board.Vector2Board temp;
             List<Board.Vector2Board> points = board.getBonusItems ();
@@ -148,7 +146,6 @@ namespace dortatia {
         private int calcMatchHorz (Board.Vector2Board p) {
             Board board = Board.Instance;
             int rows = board.rows;
-            int cols = board.cols;
 
             // match horizontal
             int count = 1;
@@ -172,7 +169,6 @@ namespace dortatia {
 
         private int calcMatchVert (Board.Vector2Board p) {
             Board board = Board.Instance;
-            int rows = board.rows;
             int cols = board.cols;
 
             // match vertical
