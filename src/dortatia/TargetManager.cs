@@ -211,8 +211,8 @@ namespace dortatia
 
 		public void processTargets(int moveLeft, int delay = 0)
 		{
-			bool flag = true;
-			while (flag)
+			bool keepAdding = true;
+			while (keepAdding)
 			{
 				if (!lockSubPosition && orderingList.Count < maxNumberPos && waitingList.Count > 0)
 				{
@@ -241,12 +241,12 @@ namespace dortatia
 					}
 					else
 					{
-						flag = false;
+						keepAdding = false;
 					}
 				}
 				else
 				{
-					flag = false;
+					keepAdding = false;
 				}
 				
 			}
