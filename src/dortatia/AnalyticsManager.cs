@@ -91,9 +91,9 @@ namespace dortatia
 			int w = Screen.width;
 			int h = Screen.height;
 			if (w < h) {
-				int tg = w;
+				int temp = w;
 				w = h;
-				h = tg;
+				h = temp;
 			}
 
 			Dictionary<string, object> logParams = new Dictionary<string, object> {
