@@ -158,7 +158,7 @@ namespace dortatia
             // clamped to the array. The counter is already clamped to the combo clips here.
             if (comboCounter > 2 && comboCounter % 2 == 1)
             {
-                int clipIndex = (int)Mathf.Clamp(comboCounter / 2 - 1, 0, this.continuousMatch.Length - 1);
+                int clipIndex = Mathf.Clamp(comboCounter / 2 - 1, 0, this.continuousMatch.Length - 1);
                 playSound(this.continuousMatch[clipIndex]);
             }
         }
