@@ -193,19 +193,19 @@ namespace dortatia
             }
 
             lastPosition = myTransform.localPosition;
-            Vector2 vector = hintPos - lastPosition;
-            float num = 1f;
+            Vector2 toHint = hintPos - lastPosition;
+            float hintTime = 1f;
             hintSequence = DOTween.Sequence();
-            hintSequence.Append(myTransform.DOScale(1.1f, num / 3f));
+            hintSequence.Append(myTransform.DOScale(1.1f, hintTime / 3f));
             // Blendable moves are used so the small nudges add up relative to the current offset
             // instead of overriding each other.
-            hintSequence.Join(myTransform.DOBlendableMoveBy(vector * 0.12f, num / 3f));
-            hintSequence.Append(myTransform.DOBlendableMoveBy(vector * 0.035f, num / 8f));
-            hintSequence.Append(myTransform.DOBlendableMoveBy(vector * (0f - 0.035f), num / 8f));
-            hintSequence.Append(myTransform.DOBlendableMoveBy(vector * 0.035f, num / 8f));
-            hintSequence.Append(myTransform.DOBlendableMoveBy(vector * (0f - 0.035f), num / 8f));
-            hintSequence.Append(myTransform.DOScale(1f, num / 3f));
-            hintSequence.Join(myTransform.DOLocalMove(lastPosition, num / 3f));
+            hintSequence.Join(myTransform.DOBlendableMoveBy(toHint * 0.12f, hintTime / 3f));
+            hintSequence.Append(myTransform.DOBlendableMoveBy(toHint * 0.035f, hintTime / 8f));
+            hintSequence.Append(myTransform.DOBlendableMoveBy(toHint * (0f - 0.035f), hintTime / 8f));
+            hintSequence.Append(myTransform.DOBlendableMoveBy(toHint * 0.035f, hintTime / 8f));
+            hintSequence.Append(myTransform.DOBlendableMoveBy(toHint * (0f - 0.035f), hintTime / 8f));
+            hintSequence.Append(myTransform.DOScale(1f, hintTime / 3f));
+            hintSequence.Join(myTransform.DOLocalMove(lastPosition, hintTime / 3f));
             hintSequence.SetLoops(-1);
         }
 
@@ -317,58 +317,58 @@ namespace dortatia
                 moveSequence.Complete(true);
             }
 
-            float num = MOVE_STEP_TIME;
+            float stepTime = MOVE_STEP_TIME;
             float result = 0f;
-            float num2 = 0f;
-            float num3 = 0f;
-            int num4 = 1;
-            int num5 = 0;
-            Vector2 vector = (Vector2) myTransform.localPosition;
+            float waitTime = 0f;
+            float segmentTime = 0f;
+            int stepCount = 1;
+            int cellCount = 0;
+            Vector2 endPosition = (Vector2) myTransform.localPosition;
             moveSequence = DOTween.Sequence();
             for (int i = 0; i < paths.Count; i++)
             {
                 // A point whose step is ahead of the running step count makes the piece wait: for
                 // example, step 4 reached at count 1 waits 3 × 0.15 = 0.45 s. The speed then
                 // resets to MOVE_STEP_TIME.
-                if (num4 < paths[i].step)
+                if (stepCount < paths[i].step)
                 {
-                    num2 = (float) (paths[i].step - num4) * MOVE_STEP_TIME;
-                    moveSequence.AppendInterval(num2);
-                    result += num2;
-                    num = MOVE_STEP_TIME;
-                    num4 = paths[i].step;
+                    waitTime = (float) (paths[i].step - stepCount) * MOVE_STEP_TIME;
+                    moveSequence.AppendInterval(waitTime);
+                    result += waitTime;
+                    stepTime = MOVE_STEP_TIME;
+                    stepCount = paths[i].step;
                 }
 
                 // A segment covering several cells gets one tween whose length is the sum of the
                 // accelerating per-cell times. For example, 3 cells from 0.15 give 0.15 + 0.135 +
                 // 0.1215 = 0.4065 s.
-                num3 = num;
+                segmentTime = stepTime;
                 if (i > 0)
                 {
-                    num5 = Board.Instance.getStepCount(paths[i].position, paths[i - 1].position);
-                    for (int j = 1; j < num5; j++)
+                    cellCount = Board.Instance.getStepCount(paths[i].position, paths[i - 1].position);
+                    for (int j = 1; j < cellCount; j++)
                     {
-                        num = accelerateTime(num);
-                        num3 += num;
-                        num4++;
+                        stepTime = accelerateTime(stepTime);
+                        segmentTime += stepTime;
+                        stepCount++;
                     }
                 }
                 else
                 {
-                    num5 = Board.Instance.getStepCount(paths[i].position, (Vector2) myTransform.localPosition);
-                    for (int k = 1; k < num5; k++)
+                    cellCount = Board.Instance.getStepCount(paths[i].position, (Vector2) myTransform.localPosition);
+                    for (int k = 1; k < cellCount; k++)
                     {
-                        num = accelerateTime(num);
-                        num3 += num;
-                        num4++;
+                        stepTime = accelerateTime(stepTime);
+                        segmentTime += stepTime;
+                        stepCount++;
                     }
                 }
 
-                moveSequence.Append(myTransform.DOLocalMove(paths[i].position, num3));
-                result += num3;
-                num = accelerateTime(num);
-                vector = paths[i].position;
-                num4++;
+                moveSequence.Append(myTransform.DOLocalMove(paths[i].position, segmentTime));
+                result += segmentTime;
+                stepTime = accelerateTime(stepTime);
+                endPosition = paths[i].position;
+                stepCount++;
             }
 
             moveSequence.AppendCallback(delegate
@@ -379,13 +379,13 @@ namespace dortatia
             // The bounce height divides by the final step time, so pieces that fall faster bounce
             // higher. At the 0.075 floor the first hop is 0.02 / 0.075 ≈ 0.27 units.
             moveSequence
-                .Append(myTransform.DOLocalMoveY(vector.y + 0.02f / num, 0.1f)
+                .Append(myTransform.DOLocalMoveY(endPosition.y + 0.02f / stepTime, 0.1f)
                     .SetEase(Ease.OutCubic))
-                .Append(myTransform.DOLocalMoveY(vector.y, 0.1f)
+                .Append(myTransform.DOLocalMoveY(endPosition.y, 0.1f)
                     .SetEase(Ease.InCubic))
-                .Append(myTransform.DOLocalMoveY(vector.y + 0.005f / num, 0.05f)
+                .Append(myTransform.DOLocalMoveY(endPosition.y + 0.005f / stepTime, 0.05f)
                     .SetEase(Ease.OutCubic))
-                .Append(myTransform.DOLocalMoveY(vector.y, 0.05f)
+                .Append(myTransform.DOLocalMoveY(endPosition.y, 0.05f)
                     .SetEase(Ease.InCubic));
 
             paths.Clear();
@@ -404,22 +404,22 @@ namespace dortatia
         /// </summary>
         public int prepareCrush(int delay = 0)
         {
-            int num = delay + 250;
-            int num2 = TargetManager.Instance.doItemTarget(this, delay);
+            int result = delay + 250;
+            TargetManager.Instance.doItemTarget(this, delay);
             if (becomingSpecial)
             {
                 specialPos = Board.Vector2Board.outSide;
                 EffectManager.Instance.showBackgroundFog(myTransform.position);
                 Singleton<SoundManager>.Instance.playSpecialCreated();
                 StartCoroutine(refreshSprite(delay));
-                num *= -1;
+                result *= -1;
             }
             else if (10 <= (int) (type) && (int) (type) <= 13)
             {
                 // BISCUIT1 is the last layer, so only higher biscuit types survive this hit.
                 if ((int) (type) > 10)
                 {
-                    num = -num;
+                    result = -result;
                 }
 
                 StartCoroutine(crushBiscuit(delay));
@@ -429,7 +429,7 @@ namespace dortatia
                 StartCoroutine(crush(delay));
             }
 
-            return num;
+            return result;
         }
 
         private IEnumerator crushBiscuit(int delay = 0)
@@ -469,8 +469,8 @@ namespace dortatia
             // excluded by the condition even though a colour exists for it.
             if ((0 <= (int) (type) && (int) (type) <= 5) || type == Type.BEE)
             {
-                ParticleSystem component = PoolBoss.Spawn("Fruit Explosion", myTransform.TransformPoint(Vector2.zero), Quaternion.identity, myTransform.parent).GetComponent<ParticleSystem>();
-                ParticleSystem.MainModule main = component.main;
+                ParticleSystem explosion = PoolBoss.Spawn("Fruit Explosion", myTransform.TransformPoint(Vector2.zero), Quaternion.identity, myTransform.parent).GetComponent<ParticleSystem>();
+                ParticleSystem.MainModule main = explosion.main;
                 main.startColor = new ParticleSystem.MinMaxGradient(FRUIT_COLOR[(int) (type)]);
             }
 
