@@ -132,7 +132,7 @@ namespace dortatia
         /// </summary>
         private void resetData()
         {
-            if (0 <= (int) type && (int) type <= 5)
+            if (Type.BLUE <= type && type <= Type.ORANGE)
             {
                 group = Group.FRUIT;
             }
@@ -201,9 +201,9 @@ namespace dortatia
             // instead of overriding each other.
             hintSequence.Join(myTransform.DOBlendableMoveBy(toHint * 0.12f, hintTime / 3f));
             hintSequence.Append(myTransform.DOBlendableMoveBy(toHint * 0.035f, hintTime / 8f));
-            hintSequence.Append(myTransform.DOBlendableMoveBy(toHint * (0f - 0.035f), hintTime / 8f));
+            hintSequence.Append(myTransform.DOBlendableMoveBy(toHint * -0.035f, hintTime / 8f));
             hintSequence.Append(myTransform.DOBlendableMoveBy(toHint * 0.035f, hintTime / 8f));
-            hintSequence.Append(myTransform.DOBlendableMoveBy(toHint * (0f - 0.035f), hintTime / 8f));
+            hintSequence.Append(myTransform.DOBlendableMoveBy(toHint * -0.035f, hintTime / 8f));
             hintSequence.Append(myTransform.DOScale(1f, hintTime / 3f));
             hintSequence.Join(myTransform.DOLocalMove(lastPosition, hintTime / 3f));
             hintSequence.SetLoops(-1);
@@ -238,7 +238,7 @@ namespace dortatia
         /// </summary>
         public bool canMatchNeighbour()
         {
-            return 10 <= (int) (type) && (int) (type) <= 13;
+            return Type.BISCUIT1 <= type && type <= Type.BISCUIT4;
         }
 
         public bool isFruit()
@@ -323,7 +323,7 @@ namespace dortatia
             float segmentTime = 0f;
             int stepCount = 1;
             int cellCount = 0;
-            Vector2 endPosition = (Vector2) myTransform.localPosition;
+            Vector2 endPosition = myTransform.localPosition;
             moveSequence = DOTween.Sequence();
             for (int i = 0; i < paths.Count; i++)
             {
@@ -332,7 +332,7 @@ namespace dortatia
                 // resets to MOVE_STEP_TIME.
                 if (stepCount < paths[i].step)
                 {
-                    waitTime = (float) (paths[i].step - stepCount) * MOVE_STEP_TIME;
+                    waitTime = (paths[i].step - stepCount) * MOVE_STEP_TIME;
                     moveSequence.AppendInterval(waitTime);
                     result += waitTime;
                     stepTime = MOVE_STEP_TIME;
@@ -355,7 +355,7 @@ namespace dortatia
                 }
                 else
                 {
-                    cellCount = Board.Instance.getStepCount(paths[i].position, (Vector2) myTransform.localPosition);
+                    cellCount = Board.Instance.getStepCount(paths[i].position, myTransform.localPosition);
                     for (int k = 1; k < cellCount; k++)
                     {
                         stepTime = accelerateTime(stepTime);
@@ -414,10 +414,10 @@ namespace dortatia
                 StartCoroutine(refreshSprite(delay));
                 result *= -1;
             }
-            else if (10 <= (int) (type) && (int) (type) <= 13)
+            else if (Type.BISCUIT1 <= type && type <= Type.BISCUIT4)
             {
                 // BISCUIT1 is the last layer, so only higher biscuit types survive this hit.
-                if ((int) (type) > 10)
+                if (type > Type.BISCUIT1)
                 {
                     result = -result;
                 }
@@ -436,13 +436,13 @@ namespace dortatia
         {
             if (delay > 0)
             {
-                yield return new WaitForSeconds((float) delay * 0.001f);
+                yield return new WaitForSeconds(delay * 0.001f);
             }
 
             // Each hit removes one layer by stepping the type down one value. Below BISCUIT1 the
             // piece is despawned instead of redrawn.
             type--;
-            if ((int) (type) >= 10)
+            if (type >= Type.BISCUIT1)
             {
                 StartCoroutine(refreshSprite());
             }
@@ -462,16 +462,16 @@ namespace dortatia
         {
             if (delay > 0)
             {
-                yield return new WaitForSeconds((float) delay * 0.001f);
+                yield return new WaitForSeconds(delay * 0.001f);
             }
 
             // FRUIT_COLOR is indexed by type, so only types 0–7 may reach this line. BOMB (6) is
             // excluded by the condition even though a colour exists for it.
-            if ((0 <= (int) (type) && (int) (type) <= 5) || type == Type.BEE)
+            if ((Type.BLUE <= type && type <= Type.ORANGE) || type == Type.BEE)
             {
                 ParticleSystem explosion = PoolBoss.Spawn("Fruit Explosion", myTransform.TransformPoint(Vector2.zero), Quaternion.identity, myTransform.parent).GetComponent<ParticleSystem>();
                 ParticleSystem.MainModule main = explosion.main;
-                main.startColor = new ParticleSystem.MinMaxGradient(FRUIT_COLOR[(int) (type)]);
+                main.startColor = new ParticleSystem.MinMaxGradient(FRUIT_COLOR[(int)type]);
             }
 
             // A fruit that took part in creating a special slides to the special's cell and fades
@@ -539,7 +539,7 @@ namespace dortatia
         {
             if (delay > 0)
             {
-                yield return new WaitForSeconds((float) delay * 0.001f);
+                yield return new WaitForSeconds(delay * 0.001f);
             }
 
             if (nextItem != null)
@@ -559,31 +559,31 @@ namespace dortatia
 
             if (special == Special.STRIPED_H)
             {
-                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int) (type)].stripedH;
+                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int)type].stripedH;
             }
             else if (special == Special.STRIPED_V)
             {
-                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int) (type)].stripedV;
+                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int)type].stripedV;
             }
             else if (special == Special.WRAPPED)
             {
-                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int) (type)].wrapped;
+                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int)type].wrapped;
             }
             else if (special == Special.CROSSWISE)
             {
-                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int) (type)].crossed;
+                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int)type].crossed;
             }
             else if (special == Special.SQUARED)
             {
-                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int) (type)].squared;
+                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int)type].squared;
             }
             else if (special == Special.COLORED_BOMB)
             {
-                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int) (type)].coloredBomb;
+                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int)type].coloredBomb;
             }
-            else if (spriteRenderer.sprite != Configuration.Instance.itemSpriteNormal[(int) (type)])
+            else if (spriteRenderer.sprite != Configuration.Instance.itemSpriteNormal[(int)type])
             {
-                spriteRenderer.sprite = Configuration.Instance.itemSpriteNormal[(int) (type)];
+                spriteRenderer.sprite = Configuration.Instance.itemSpriteNormal[(int)type];
             }
 
             yield return null;
@@ -606,31 +606,31 @@ namespace dortatia
 
             if (special == Special.STRIPED_H)
             {
-                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int) (type)].stripedH;
+                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int)type].stripedH;
             }
             else if (special == Special.STRIPED_V)
             {
-                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int) (type)].stripedV;
+                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int)type].stripedV;
             }
             else if (special == Special.WRAPPED)
             {
-                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int) (type)].wrapped;
+                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int)type].wrapped;
             }
             else if (special == Special.CROSSWISE)
             {
-                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int) (type)].crossed;
+                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int)type].crossed;
             }
             else if (special == Special.SQUARED)
             {
-                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int) (type)].squared;
+                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int)type].squared;
             }
             else if (special == Special.COLORED_BOMB)
             {
-                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int) (type)].coloredBomb;
+                spriteRenderer.sprite = Configuration.Instance.itemSpriteSpecial[(int)type].coloredBomb;
             }
-            else if (spriteRenderer.sprite != Configuration.Instance.itemSpriteNormal[(int) (type)])
+            else if (spriteRenderer.sprite != Configuration.Instance.itemSpriteNormal[(int)type])
             {
-                spriteRenderer.sprite = Configuration.Instance.itemSpriteNormal[(int) (type)];
+                spriteRenderer.sprite = Configuration.Instance.itemSpriteNormal[(int)type];
             }
         }
     }
