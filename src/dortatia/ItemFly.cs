@@ -1,4 +1,3 @@
-using System;
 using DarkTonic.PoolBoss;
 using DG.Tweening;
 using UnityEngine;
@@ -45,7 +44,7 @@ namespace dortatia
             {
                 // NONE is -1 and cannot index the sprite array, so it uses the chocolate sprite
                 // instead.
-                spriteRenderer.sprite = Configuration.Instance.itemSpriteNormal[(int) (type)];
+                spriteRenderer.sprite = Configuration.Instance.itemSpriteNormal[(int)type];
             }
 
             myTransform.localScale = Board.Instance.transform.localScale;
@@ -53,27 +52,27 @@ namespace dortatia
             // The angle is measured from the +Y axis, clockwise positive, in degrees. The rotation
             // negates it to point local up toward p2.
             float angle = getAngle(p1, p2);
-            myTransform.eulerAngles = new Vector3(0f, 0f, 0f - angle);
-            float num = Vector2.Distance(p1, p2) * 0.6f;
-            Vector2 vector;
+            myTransform.eulerAngles = new Vector3(0f, 0f, -angle);
+            float controlDistance = Vector2.Distance(p1, p2) * 0.6f;
+            Vector2 controlPoint;
             // The control point sits 30° off the local up axis, on the side opposite the turn. A
             // zero angle would divide by zero in angle / |angle|, so it takes the fixed side.
             if (angle != 0f)
             {
-                vector = myTransform.TransformPoint(new Vector2(0f - num * Mathf.Sin(30f * ((float) Math.PI / 180f)) * angle / Mathf.Abs(angle), num * Mathf.Cos(30f * ((float) Math.PI / 180f))));
+                controlPoint = myTransform.TransformPoint(new Vector2(-controlDistance * Mathf.Sin(30f * Mathf.Deg2Rad) * angle / Mathf.Abs(angle), controlDistance * Mathf.Cos(30f * Mathf.Deg2Rad)));
             }
             else
             {
-                vector = myTransform.TransformPoint(new Vector2(num * Mathf.Sin(30f * ((float) Math.PI / 180f)), num * Mathf.Cos(30f * ((float) Math.PI / 180f))));
+                controlPoint = myTransform.TransformPoint(new Vector2(controlDistance * Mathf.Sin(30f * Mathf.Deg2Rad), controlDistance * Mathf.Cos(30f * Mathf.Deg2Rad)));
             }
 
             // The path first dips 1.5 units below the start before curving toward the goal.
-            Vector2 vec = p1 + new Vector2(0f, -1.5f);
+            Vector2 dipPoint = p1 + new Vector2(0f, -1.5f);
             Vector3[] path = new Vector3[4]
             {
                 p1,
-                vec,
-                vector,
+                dipPoint,
+                controlPoint,
                 p2
             };
             Sequence sequence = DOTween.Sequence();
@@ -85,7 +84,7 @@ namespace dortatia
 
         private float getAngle(Vector2 p1, Vector2 p2)
         {
-            return 57.29578f * Mathf.Atan2(p2.x - p1.x, p2.y - p1.y);
+            return Mathf.Rad2Deg * Mathf.Atan2(p2.x - p1.x, p2.y - p1.y);
         }
     }
 }
