@@ -27,9 +27,9 @@ namespace dortatia
 		{
 			Item item1 = board.items[p1.r, p1.c];
 			Item item2 = board.items[p2.r, p2.c];
-			// v1 always keeps the original second cell; several combos use it as the centre even
+			// secondCell always keeps the original second cell; several combos use it as the centre even
 			// after p1 and p2 are swapped.
-			Board.Vector2Board v1 = p2;
+			Board.Vector2Board secondCell = p2;
 
 			board.resetMatches();
 			board.markMatched(p1.r, p1.c, -1);
@@ -42,7 +42,7 @@ namespace dortatia
 				item2 = item1;
 				item1 = temp;
 				p2 = p1;
-				p1 = v1;
+				p1 = secondCell;
 			}
 
 			Item.Special s1 = item1.getSpecial();
@@ -67,7 +67,7 @@ namespace dortatia
 			}
 			else if (s2 == Item.Special.SQUARED)
 			{
-				combineSquareSquare(v1.r, v1.c);
+				combineSquareSquare(secondCell.r, secondCell.c);
 			}
 			else if (s1 == Item.Special.SQUARED)
 			{
@@ -75,11 +75,11 @@ namespace dortatia
 			}
 			else if (s2 == Item.Special.CROSSWISE || (s1 == Item.Special.CROSSWISE && s2 == Item.Special.WRAPPED))
 			{
-				combineCrosswiseBig(v1.r, v1.c);
+				combineCrosswiseBig(secondCell.r, secondCell.c);
 			}
 			else if (s1 == Item.Special.CROSSWISE)
 			{
-				combineCrosswise(v1.r, v1.c);
+				combineCrosswise(secondCell.r, secondCell.c);
 			}
 			else if (s2 == Item.Special.WRAPPED)
 			{
@@ -87,11 +87,11 @@ namespace dortatia
 			}
 			else if (s1 == Item.Special.WRAPPED)
 			{
-				combineWrappedCross(v1.r, v1.c, item2);
+				combineWrappedCross(secondCell.r, secondCell.c, item2);
 			}
 			else
 			{
-				combineCross(v1.r, v1.c);
+				combineCross(secondCell.r, secondCell.c);
 			}
 			
 			// Both source items go back to NORMAL, so the same pair cannot fire again.
@@ -199,13 +199,13 @@ namespace dortatia
 
 			Item.Special itemSpecial = item2.getSpecial();
 			
-			List<Board.Vector2Board> items2 = board.getItemsByType(colorBombType);
-			for (int i = 0; i < items2.Count; ++i)
+			List<Board.Vector2Board> targets = board.getItemsByType(colorBombType);
+			for (int i = 0; i < targets.Count; ++i)
 			{
-				int itemDelay = delay + (int) (SpecialColor.getEstimateTime(Board.transformBoardWorld(r, c), Board.transformBoardWorld(items2[i].r, items2[i].c))*1000);
+				int itemDelay = delay + (int) (SpecialColor.getEstimateTime(Board.transformBoardWorld(r, c), Board.transformBoardWorld(targets[i].r, targets[i].c))*1000);
 				// Only plain items take on the special, and items that are already special keep
 				// their own.
-				if (item2.isSpecial() && !items[items2[i].r, items2[i].c].isSpecial())
+				if (item2.isSpecial() && !items[targets[i].r, targets[i].c].isSpecial())
 				{
 					// Striped specials are given a random direction for each target, so one swap
 					// can give a mix of H and V.
@@ -220,17 +220,17 @@ namespace dortatia
 							itemSpecial = Item.Special.STRIPED_V;
 						}
 					}
-					items[items2[i].r, items2[i].c].change(items[r, c].getType(), itemSpecial, itemDelay);
+					items[targets[i].r, targets[i].c].change(items[r, c].getType(), itemSpecial, itemDelay);
 				}
 				else
 				{
-					items[items2[i].r, items2[i].c].change(items[r, c].getType(), items[items2[i].r, items2[i].c].getSpecial(), itemDelay);
+					items[targets[i].r, targets[i].c].change(items[r, c].getType(), items[targets[i].r, targets[i].c].getSpecial(), itemDelay);
 				}
 				
 				StartCoroutine(EffectManager.Instance.showSpecialColor(
 					delay,
 					Board.transformBoardWorld(r, c),
-					Board.transformBoardWorld(items2[i].r, items2[i].c),
+					Board.transformBoardWorld(targets[i].r, targets[i].c),
 					items[r, c].type
 				));
 				Singleton<SoundManager>.Instance.playColoringCandyIdle(delay * 0.001f);
@@ -250,10 +250,10 @@ namespace dortatia
 			int delay = 0;
 			
 			Item.Special itemSpecial = item2.getSpecial();
-			List<Board.Vector2Board> items2 = board.getItemsByType(item2.getType());
-			for (int i = 0; i < items2.Count; ++i)
+			List<Board.Vector2Board> targets = board.getItemsByType(item2.getType());
+			for (int i = 0; i < targets.Count; ++i)
 			{
-				if (item2.isSpecial() && !items[items2[i].r, items2[i].c].isSpecial())
+				if (item2.isSpecial() && !items[targets[i].r, targets[i].c].isSpecial())
 				{
 					if (itemSpecial == Item.Special.STRIPED_H || itemSpecial == Item.Special.STRIPED_V)
 					{
@@ -268,13 +268,13 @@ namespace dortatia
 					}
 					// The new special is set when the bolt lands, and the cell is then cleared 250
 					// ms + MAX_MATCHES later, so the special can fire.
-					items[items2[i].r, items2[i].c].change(items[items2[i].r, items2[i].c].getType(), itemSpecial, delay + (int) (LightningBolt.getEstimateTime(Board.transformBoardWorld(r, c), Board.transformBoardWorld(items2[i].r, items2[i].c))*1000));
+					items[targets[i].r, targets[i].c].change(items[targets[i].r, targets[i].c].getType(), itemSpecial, delay + (int) (LightningBolt.getEstimateTime(Board.transformBoardWorld(r, c), Board.transformBoardWorld(targets[i].r, targets[i].c))*1000));
 				}
-				board.markMatched(items2[i].r, items2[i].c, MAX_MATCHES + delay + 250 + (int) (LightningBolt.getEstimateTime(Board.transformBoardWorld(r, c), Board.transformBoardWorld(items2[i].r, items2[i].c))*1000));
+				board.markMatched(targets[i].r, targets[i].c, MAX_MATCHES + delay + 250 + (int) (LightningBolt.getEstimateTime(Board.transformBoardWorld(r, c), Board.transformBoardWorld(targets[i].r, targets[i].c))*1000));
 				StartCoroutine(EffectManager.Instance.showLightningBolt(
 					delay,
 					Board.transformBoardWorld(r, c),
-					Board.transformBoardWorld(items2[i].r, items2[i].c)
+					Board.transformBoardWorld(targets[i].r, targets[i].c)
 				));
 				Singleton<SoundManager>.Instance.playColorBombIdle(delay * 0.001f);
 				delay += 50;
