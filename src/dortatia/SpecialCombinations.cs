@@ -189,8 +189,6 @@ namespace dortatia
 
 		private void combineColorBomb(int r, int c, Item item1, Item item2)
 		{
-			int rows = board.rows;
-			int cols = board.cols;
 			Item[,] items = board.items;
 			
 			Item.Type colorBombType = item2.getType();
@@ -243,8 +241,6 @@ namespace dortatia
 
 		private void combineBomb(int r, int c, Item item1, Item item2)
 		{
-			int rows = board.rows;
-			int cols = board.cols;
 			Item[,] items = board.items;
 
 			int delay = 0;
@@ -404,7 +400,6 @@ namespace dortatia
 		private void combineCrosswiseBig(int r, int c)
 		{
 			int rows = board.rows;
-			int cols = board.cols;
 
 			for (int i = 0; i < rows; ++i)
 			{
@@ -461,9 +456,6 @@ namespace dortatia
 
 		private void combineWrappedBig(int r1, int c1, int r2, int c2)
 		{
-			int rows = board.rows;
-			int cols = board.cols;
-			
 			for (int i = -2; i <= 2; ++i)
 			for (int j = -2; j <= 2; ++j)
 			{
