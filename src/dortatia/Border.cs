@@ -41,13 +41,13 @@ namespace dortatia
 			background.transform.SetParent (transform);
 			background.transform.localPosition = new Vector2 (0, 0);
 		    for (int i = 0; i < 4; i++) {
-		        int magicNumber = getMagicNumber (r, c, i * 2);
+		        int cornerMask = getCornerMask (r, c, i * 2);
 
                 // A mask of 7, meaning all three neighbours at that corner are present, draws no
                 // corner piece. Masks 0 to 6 each need a matching prefab suffix.
-                if (magicNumber < 7)
+                if (cornerMask < 7)
 		        {
-			        GameObject border = Instantiate(Resources.Load("Prefabs/Borders/" + borderName[i] + magicNumber)) as GameObject;
+			        GameObject border = Instantiate(Resources.Load("Prefabs/Borders/" + borderName[i] + cornerMask)) as GameObject;
                     border.transform.SetParent(transform);
                     border.transform.localPosition = new Vector2(pivotX[i] * Configuration.Instance.ITEM_WIDTH, pivotY[i] * Configuration.Instance.ITEM_HEIGHT);
                 }
@@ -68,7 +68,7 @@ namespace dortatia
 		/// k + j is on the board and is neither throwing nor none. For example, k = 6 tests entries
 		/// 6, 7 and 0 through i % 8.
 		/// </summary>
-		private int getMagicNumber (int r, int c, int k)
+		private int getCornerMask (int r, int c, int k)
 		{
 			int res = 0;
 			Board board = Board.Instance;
