@@ -28,7 +28,7 @@ namespace dortatia {
             lineRenderer.sortingLayerName = "TransparentFX";
             myTransform = transform;
             totalTime = 0;
-            oneOverZigs = 1f / (float)zigs;
+            oneOverZigs = 1f / zigs;
             startPoint = Vector2.zero;
             destPoint = startPoint;
             endPoint = startPoint;
@@ -64,7 +64,7 @@ namespace dortatia {
             // endPoint grows from the local origin to destPoint while Update redraws the line
             // toward it.
             sq.Append(DOTween.To(() => endPoint,
-                             (startPoint) => endPoint = startPoint,
+                             (value) => endPoint = value,
                              destPoint, getEstimateTime(p1, p2)));
             sq.Join(sr.DOFade(1, 0.1f));
             sq.Join(lineRenderer.DOColor(new Color2(new Color(1f, 1f, 1f, 0f), new Color(1f, 1f, 1f, 0f)), new Color2(new Color(1f, 1f, 1f, 0.5f), new Color(1f, 1f, 1f, 0.5f)), 0.1f));
@@ -91,21 +91,20 @@ namespace dortatia {
             totalTime += Time.deltaTime;
             // Rebuilds the vertex buffer only when zigs has changed since the last frame.
             if(zigs != lineRenderer.positionCount) {
-                int tempZigs = lineRenderer.positionCount;
                 lineRenderer.positionCount = zigs;
-                oneOverZigs = 1f / (float)zigs;
+                oneOverZigs = 1f / zigs;
                 for(int i =0; i < zigs; i++) {
                     lineRenderer.SetPosition(i, myTransform.TransformPoint(Vector2.Lerp(startPoint, endPoint, oneOverZigs * i)));
                 }
             }
             
-            Vector2 vec;
+            Vector2 vertex;
             for(int i = 0; i < zigs; i++) {
-                vec = Vector2.Lerp(startPoint, endPoint, oneOverZigs * i);
+                vertex = Vector2.Lerp(startPoint, endPoint, oneOverZigs * i);
                 // Sideways offset grows with i, so the start stays fixed and the far end whips the
                 // most.
-                vec.x = (Mathf.PerlinNoise(totalTime * speed + vec.y * scale, totalTime * speed * scale) - 0.5f) * i * oneOverZigs * heightScale;
-                lineRenderer.SetPosition(i, myTransform.TransformPoint(vec));
+                vertex.x = (Mathf.PerlinNoise(totalTime * speed + vertex.y * scale, totalTime * speed * scale) - 0.5f) * i * oneOverZigs * heightScale;
+                lineRenderer.SetPosition(i, myTransform.TransformPoint(vertex));
             }
 
             // Once the growth has finished, the last vertex snaps to the exact target with no
