@@ -45,7 +45,7 @@ namespace dortatia {
             }
             if(zigs != lineRenderer.positionCount) {
                 lineRenderer.positionCount = zigs;
-                oneOverZigs = 1f / (float)zigs;
+                oneOverZigs = 1f / zigs;
                 // The buffers are sized per vertex whenever zigs changes.
                 this.destPoint = new List<Vector2>(new Vector2[zigs]);
                 duration = new List<float>(new float[zigs]);
@@ -55,8 +55,7 @@ namespace dortatia {
                     lineRenderer.SetPosition(i, Vector2.Lerp(startPoint, endPoint, oneOverZigs * i));
                 }
             }
-            Vector2 vec, test, lastVec;
-            float deltaTime = Time.deltaTime;
+            Vector2 vertex, noiseOffset;
             if(lineRenderer.positionCount >= 2) {
                 // Both end vertices are pinned so that only the interior ones, 1 to zigs-2, get
                 // noise.
@@ -64,16 +63,13 @@ namespace dortatia {
                 lineRenderer.SetPosition(lineRenderer.positionCount - 1, endPoint);
             }
             totalTime += Time.deltaTime;
-            float xl2 = Time.time * speed * 0.1365143f;
-            float yl2 = Time.time * speed * 1.21688f;
-            float zl2 = Time.time * speed * 2.5564f;
             for(int i = 1; i < zigs - 1; i++) {
-                vec = Vector3.Lerp(startPoint, endPoint, oneOverZigs * i);
-                test = new Vector2(Mathf.PerlinNoise(totalTime * speed + vec.y * scale, totalTime * speed * scale) - 0.5f, Mathf.PerlinNoise(totalTime * speed + vec.x * scale, totalTime * speed * scale) - 0.5f);
+                vertex = Vector3.Lerp(startPoint, endPoint, oneOverZigs * i);
+                noiseOffset = new Vector2(Mathf.PerlinNoise(totalTime * speed + vertex.y * scale, totalTime * speed * scale) - 0.5f, Mathf.PerlinNoise(totalTime * speed + vertex.x * scale, totalTime * speed * scale) - 0.5f);
                 // Noise weight rises along the line up to about 3 × 0.5 units, before the pinned
                 // end.
-                vec += test * i * oneOverZigs * 3f;
-                lineRenderer.SetPosition(i, vec);
+                vertex += noiseOffset * i * oneOverZigs * 3f;
+                lineRenderer.SetPosition(i, vertex);
             }
             lineRenderer.SetPosition(zigs - 1, endPoint);
 
@@ -95,7 +91,6 @@ namespace dortatia {
 
         private void randomPoint (int i) {
             Vector2 randomCenter = Vector2.Lerp(startPoint, endPoint, oneOverZigs * i);
-            float disAngleDiff = Vector2.Angle(this.destPoint[i], randomCenter) - Vector2.Angle(endPoint, randomCenter);
             // The scatter radius grows with the distance from the nearer end, so both ends stay
             // close to the line.
             float distance = Mathf.Min(i, this.destPoint.Count - 1 - i) * 1f;
