@@ -74,7 +74,7 @@ namespace dortatia
                 main.startColor = new ParticleSystem.MinMaxGradient(FRUIT_COLOR[6]);
             } else if (type == Item.Type.BEE) {
                 main.startColor = new ParticleSystem.MinMaxGradient(FRUIT_COLOR[7]);
-            } else if (0 <= (int)type && (int)type <= 5) {
+            } else if (Item.Type.BLUE <= type && type <= Item.Type.ORANGE) {
                 main.startColor = new ParticleSystem.MinMaxGradient(FRUIT_COLOR[(int)type]);
             }
 
@@ -82,14 +82,14 @@ namespace dortatia
 
             List<Vector3> path = new List<Vector3>();
             path.Add(p1);
-            int number = 3;
+            int parts = 3;
             // The path is split into 3 equal parts; the two middle points are pushed sideways.
-            float diff = Vector2.Distance(p1, p2) / (number);
-            int sig = Random.Range(0, 2);
-            for (int i = 1; i < number; ++i) {
-                // The offset is diff*i*sin(10 degrees); the random bit picks the side, and since i
+            float partLength = Vector2.Distance(p1, p2) / (parts);
+            int side = Random.Range(0, 2);
+            for (int i = 1; i < parts; ++i) {
+                // The offset is partLength*i*sin(10 degrees); the random bit picks the side, and since i
                 // alternates, the two bends fall on opposite sides, giving an S curve.
-                path.Add(myTransform.TransformPoint(new Vector2(((i + sig) % 2 - 0.5f) * 2f * diff * i * Mathf.Sin(0.17453292f), diff * i)));
+                path.Add(myTransform.TransformPoint(new Vector2(((i + side) % 2 - 0.5f) * 2f * partLength * i * Mathf.Sin(0.17453292f), partLength * i)));
             }
             path.Add(p2);
 
@@ -110,8 +110,7 @@ namespace dortatia
         {
             // Atan2(x, y) gives the angle from the up axis, which is why the caller negates it for
             // Z.
-            float answer = Mathf.Rad2Deg * Mathf.Atan2(p2.x - p1.x, p2.y - p1.y);
-            return answer;
+            return Mathf.Rad2Deg * Mathf.Atan2(p2.x - p1.x, p2.y - p1.y);
         }
 
         private static readonly Color[] FRUIT_COLOR = { new Color(0, 0.306f, 1f),
