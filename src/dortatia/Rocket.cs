@@ -38,8 +38,8 @@ namespace dortatia
             // wrong angle.
             if (myTransform.position != lastPosition)
             {
-                Vector3 _direction = (myTransform.position - lastPosition);
-                float angle = Mathf.Atan2(_direction.y, _direction.x) * Mathf.Rad2Deg;
+                Vector3 direction = (myTransform.position - lastPosition);
+                float angle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
                 // The angle is measured from +x, and the 90 degree offset turns the sprite's +y
                 // toward the motion.
                 myTransform.eulerAngles = new Vector3(0, 0, angle - 90);
