@@ -138,7 +138,7 @@ namespace dortatia{
             // value replays the same random sequence for this level.
             if (randomSeed == 0)
             {
-                UnityEngine.Random.InitState((int)DateTime.Now.Millisecond);
+                UnityEngine.Random.InitState(DateTime.Now.Millisecond);
             }
             else
             {
