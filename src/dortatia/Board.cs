@@ -2011,7 +2011,7 @@ namespace dortatia
 				{
 					if (items[i, j] != null)
 					{
-						float timeMoved = items[i, j].move6();
+						float timeMoved = items[i, j].move();
 						if (timeMoved > maxTimeMoved)
 						{
 							maxTimeMoved = timeMoved;

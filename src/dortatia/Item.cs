@@ -300,7 +300,7 @@ namespace dortatia
         /// in seconds. Returns 0 when no path is queued, and the path list is always empty
         /// afterwards.
         /// </summary>
-        public float move6()
+        public float move()
         {
             if (paths.Count == 0)
             {
