@@ -54,11 +54,11 @@ namespace Rainbow
 
             if (canvas)
             {
-                Transform item = PoolBoss.Spawn("Connecting Store Popup", Vector3.zero, Quaternion.identity, canvas.transform);
-                item.GetComponent<RectTransform>().localScale = Vector3.one;
-                item.GetComponent<RectTransform>().localPosition = Vector3.zero;
+                Transform popup = PoolBoss.Spawn("Connecting Store Popup", Vector3.zero, Quaternion.identity, canvas.transform);
+                popup.GetComponent<RectTransform>().localScale = Vector3.one;
+                popup.GetComponent<RectTransform>().localPosition = Vector3.zero;
 
-                item.GetComponent<ConnectingStorePopup>().Show();
+                popup.GetComponent<ConnectingStorePopup>().Show();
             }
         }
 
@@ -98,11 +98,11 @@ namespace Rainbow
 
             if (canvas)
             {
-                Transform item = PoolBoss.Spawn("Purchase Success Popup", Vector3.zero, Quaternion.identity, canvas.transform);
-                item.GetComponent<RectTransform>().localScale = Vector3.one;
-                item.GetComponent<RectTransform>().localPosition = Vector3.zero;
+                Transform popup = PoolBoss.Spawn("Purchase Success Popup", Vector3.zero, Quaternion.identity, canvas.transform);
+                popup.GetComponent<RectTransform>().localScale = Vector3.one;
+                popup.GetComponent<RectTransform>().localPosition = Vector3.zero;
 
-                item.GetComponent<PurchaseSuccessPopup>().Show();
+                popup.GetComponent<PurchaseSuccessPopup>().Show();
             }
 
 			dortatia.Singleton<dortatia.SoundManager>.Instance.playBuyCoin();
@@ -132,29 +132,29 @@ namespace Rainbow
                 PopupObject outOfMovePopupObject = Singleton<GameManager>.Instance.GetPopupObject(PopupObjectType.OutOfMovePopup);
                 if (outOfMovePopupObject != null)
                 {
-                    Transform child = outOfMovePopupObject.Popup.transform.parent;
-                    child.GetComponent<OutOfMovePopup>().UpdateCoinAmount();
+                    Transform parent = outOfMovePopupObject.Popup.transform.parent;
+                    parent.GetComponent<OutOfMovePopup>().UpdateCoinAmount();
                 }
 
                 PopupObject singleBoosterPopup = Singleton<GameManager>.Instance.GetPopupObject(PopupObjectType.SingleBoosterPopup);
                 if (singleBoosterPopup != null)
                 {
-                    Transform child = singleBoosterPopup.Popup.transform.parent;
-                    child.GetComponent<BoosterPopup>().MyCoinTextMeshPro.SetText(Singleton<GameManager>.Instance.Coin.ToString());
+                    Transform parent = singleBoosterPopup.Popup.transform.parent;
+                    parent.GetComponent<BoosterPopup>().MyCoinTextMeshPro.SetText(Singleton<GameManager>.Instance.Coin.ToString());
                 }
 
                 PopupObject horizontalBoosterPopup = Singleton<GameManager>.Instance.GetPopupObject(PopupObjectType.HorizontalBoosterPopup);
                 if (horizontalBoosterPopup != null)
                 {
-                    Transform child = horizontalBoosterPopup.Popup.transform.parent;
-                    child.GetComponent<BoosterPopup>().MyCoinTextMeshPro.SetText(Singleton<GameManager>.Instance.Coin.ToString());
+                    Transform parent = horizontalBoosterPopup.Popup.transform.parent;
+                    parent.GetComponent<BoosterPopup>().MyCoinTextMeshPro.SetText(Singleton<GameManager>.Instance.Coin.ToString());
                 }
 
                 PopupObject verticalBoosterPopup = Singleton<GameManager>.Instance.GetPopupObject(PopupObjectType.VerticalBoosterPopup);
                 if (verticalBoosterPopup != null)
                 {
-                    Transform child = verticalBoosterPopup.Popup.transform.parent;
-                    child.GetComponent<BoosterPopup>().MyCoinTextMeshPro.SetText(Singleton<GameManager>.Instance.Coin.ToString());
+                    Transform parent = verticalBoosterPopup.Popup.transform.parent;
+                    parent.GetComponent<BoosterPopup>().MyCoinTextMeshPro.SetText(Singleton<GameManager>.Instance.Coin.ToString());
                 }
             }
 
@@ -209,19 +209,19 @@ namespace Rainbow
 
             if (canvas)
             {
-                Transform item = PoolBoss.Spawn("Purchase Failed Popup", Vector3.zero, Quaternion.identity, canvas.transform);
-                item.GetComponent<RectTransform>().localScale = Vector3.one;
-                item.GetComponent<RectTransform>().localPosition = Vector3.zero;
+                Transform popup = PoolBoss.Spawn("Purchase Failed Popup", Vector3.zero, Quaternion.identity, canvas.transform);
+                popup.GetComponent<RectTransform>().localScale = Vector3.one;
+                popup.GetComponent<RectTransform>().localPosition = Vector3.zero;
 
-                item.GetComponent<PurchaseFailedPopup>().Show();
+                popup.GetComponent<PurchaseFailedPopup>().Show();
             }
 
             yield return new WaitForSeconds(1);
 
-            PopupObject purchaseSuccessPopup = Singleton<GameManager>.Instance.GetPopupObject(PopupObjectType.PurchaseFailedPopup);
-            if (purchaseSuccessPopup != null)
+            PopupObject purchaseFailedPopup = Singleton<GameManager>.Instance.GetPopupObject(PopupObjectType.PurchaseFailedPopup);
+            if (purchaseFailedPopup != null)
             {
-                purchaseSuccessPopup.Popup.Hide();
+                purchaseFailedPopup.Popup.Hide();
             }
         }
 
