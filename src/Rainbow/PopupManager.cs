@@ -151,16 +151,16 @@ namespace Rainbow
                 RemoveFromGameManager();
                 // The lose decision is read from the parent object's OutOfMovePopup, not from this
                 // object.
-                GameObject go = transform.parent.gameObject as GameObject;
-                if (go && go.GetComponent<OutOfMovePopup>().ShowLosePopup)
+                GameObject parentObject = transform.parent.gameObject;
+                if (parentObject && parentObject.GetComponent<OutOfMovePopup>().ShowLosePopup)
                 {
                     GameObject gameUI = Utility.FindGameUI();
                     if (gameUI)
                     {
-                        Transform transition = DarkTonic.PoolBoss.PoolBoss.Spawn("Lose Popup", Vector3.zero, Quaternion.identity, gameUI.transform);
-                        ((RectTransform)transition.GetComponent<RectTransform>()).localScale = Vector3.one;
-                        ((RectTransform)transition.GetComponent<RectTransform>()).localPosition = Vector3.zero;
-                        transition.GetComponent<LosePopup>().Show();
+                        Transform losePopup = DarkTonic.PoolBoss.PoolBoss.Spawn("Lose Popup", Vector3.zero, Quaternion.identity, gameUI.transform);
+                        losePopup.GetComponent<RectTransform>().localScale = Vector3.one;
+                        losePopup.GetComponent<RectTransform>().localPosition = Vector3.zero;
+                        losePopup.GetComponent<LosePopup>().Show();
                     }
                 }
                 Despawn();
@@ -222,11 +222,11 @@ namespace Rainbow
 
         private void AddToGameManager()
         {
-            PopupObject po = new PopupObject();
-            po.Name = ObjectType.ToString();
-            po.Type = ObjectType;
-            po.Popup = this;
-            Singleton<GameManager>.Instance.PopupObjects.Add(po);
+            PopupObject popupObject = new PopupObject();
+            popupObject.Name = ObjectType.ToString();
+            popupObject.Type = ObjectType;
+            popupObject.Popup = this;
+            Singleton<GameManager>.Instance.PopupObjects.Add(popupObject);
         }
 
         /// <summary>
@@ -235,11 +235,11 @@ namespace Rainbow
         /// </summary>
         public void RemoveFromGameManager()
         {
-            foreach (PopupObject po in Singleton<GameManager>.Instance.PopupObjects)
+            foreach (PopupObject popupObject in Singleton<GameManager>.Instance.PopupObjects)
             {
-                if (po.Type == ObjectType)
+                if (popupObject.Type == ObjectType)
                 {
-                    Singleton<GameManager>.Instance.PopupObjects.Remove(po);
+                    Singleton<GameManager>.Instance.PopupObjects.Remove(popupObject);
                     break;
                 }
             }
