@@ -222,14 +222,14 @@ namespace Rainbow
         private static IEnumerator StartLoadFriendInfoAndPicture(List<object> data)
         {
             Singleton<GameManager>.Instance.MyFriends.Clear();
-            foreach (object t in data)
+            foreach (object entry in data)
             {
-                Dictionary<string, object> dictionary = (Dictionary<string, object>)t;
+                Dictionary<string, object> friendData = (Dictionary<string, object>)entry;
 
                 Friend friend = new Friend();
 
-                friend.FacebookId = dictionary["id"].ToString();
-                friend.FacebookName = dictionary["name"].ToString();
+                friend.FacebookId = friendData["id"].ToString();
+                friend.FacebookName = friendData["name"].ToString();
 
                 bool loaded = false;
 
@@ -391,24 +391,24 @@ namespace Rainbow
                 {
                     Singleton<GameManager>.Instance.MyRequests.Clear();
 
-                    foreach (object t in results)
+                    foreach (object entry in results)
                     {
-                        Dictionary<string, object> dictionary = (Dictionary<string, object>)t;
+                        Dictionary<string, object> requestData = (Dictionary<string, object>)entry;
 
                         Request request = new Request();
 
-                        request.RequestId = dictionary["id"].ToString();
+                        request.RequestId = requestData["id"].ToString();
                         // A request whose data is missing or is not a RequestType name, for
                         // example one sent by another client, is skipped.
                         object data;
                         RequestType requestType;
-                        if (!dictionary.TryGetValue("data", out data) || data == null || !Enum.TryParse(data.ToString(), out requestType))
+                        if (!requestData.TryGetValue("data", out data) || data == null || !Enum.TryParse(data.ToString(), out requestType))
                         {
                             continue;
                         }
                         request.Type = requestType;
 
-                        Dictionary<string, object> fromDictionary = (Dictionary<string, object>)dictionary["from"];
+                        Dictionary<string, object> fromDictionary = (Dictionary<string, object>)requestData["from"];
 
                         request.FromName = fromDictionary["name"].ToString();
                         request.FromId = fromDictionary["id"].ToString();
