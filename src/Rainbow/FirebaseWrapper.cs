@@ -45,8 +45,6 @@ namespace Rainbow
                         return;
                     }
 
-                    FirebaseUser user = task.Result;
-
                     Singleton<EventManager>.Instance.TriggerEvent("EventFirebaseIsLoggedIn");
                 });
             }
@@ -66,8 +64,7 @@ namespace Rainbow
 
         private static DatabaseReference CreateDatabaseReference()
         {
-            DatabaseReference reference = FirebaseDatabase.DefaultInstance.RootReference;
-            return reference;
+            return FirebaseDatabase.DefaultInstance.RootReference;
         }
 
         public static IEnumerator SaveToDatabase()
