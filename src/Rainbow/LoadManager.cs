@@ -108,8 +108,8 @@ namespace Rainbow {
 		}
 
 		public IEnumerator LoadFriendFirebaseSnapshot() {
-			foreach (Friend f in Singleton<GameManager>.Instance.MyFriends) {
-				yield return StartCoroutine(FirebaseWrapper.LoadFriendInfoFromDatabase(f.FacebookId));
+			foreach (Friend friend in Singleton<GameManager>.Instance.MyFriends) {
+				yield return StartCoroutine(FirebaseWrapper.LoadFriendInfoFromDatabase(friend.FacebookId));
 			}
 			// This status is overwritten at once by Complete, so pollers see only Complete.
 			mStatus = LoadStatus.LoadFirebaseFriendSnapshotComplete;
