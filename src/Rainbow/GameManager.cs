@@ -556,8 +556,7 @@ namespace Rainbow
 		private string GenerateSessionID ()
 		{
 			// Device id plus local clock ticks, so ids differ across devices and across calls.
-			var sessionID = SystemInfo.deviceUniqueIdentifier + "_" + System.DateTime.Now.Ticks;
-			return sessionID;
+			return SystemInfo.deviceUniqueIdentifier + "_" + System.DateTime.Now.Ticks;
 		}
 		
 		// Management

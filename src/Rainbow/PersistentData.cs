@@ -136,8 +136,7 @@ namespace Rainbow
         {
             if (ES2.Exists(Identifier(Tag.SessionID)))
             {
-                string sessionId = ES2.Load<string>(Identifier(Tag.SessionID));
-                return sessionId;
+                return ES2.Load<string>(Identifier(Tag.SessionID));
             }
             return string.Empty;
         }
